@@ -1,0 +1,55 @@
+using System.ComponentModel;
+using Android.Graphics.Drawables;
+using Android.Views;
+using ObriMex.CustomRenderers;
+using ObriMex.Droid.CustomRenderers;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+
+
+[assembly: ExportRenderer(typeof(ExtendedViewCell), typeof(ExtendedViewCellRenderedDroid))]
+namespace ObriMex.Droid.CustomRenderers
+{
+    public class ExtendedViewCellRenderedDroid : ViewCellRenderer
+    {
+        private View _cellCore;
+        private Drawable _unselectedBackground;
+        private bool _selected;
+
+        /// <summary>
+        /// The native background is captured each time the cell is built, so deselection can
+        /// restore it.
+        /// </summary>
+        protected override View GetCellCore(Cell item, View convertView, ViewGroup parent, Android.Content.Context context)
+        {
+            _cellCore = base.GetCellCore(item, convertView, parent, context);
+            _selected = false;
+            _unselectedBackground = _cellCore.Background;
+            return _cellCore;
+        }
+
+        protected override void OnCellPropertyChanged(object sender, PropertyChangedEventArgs args)
+        {
+            // Required to maintain base implementation
+            base.OnCellPropertyChanged(sender, args);
+
+            if (args.PropertyName == "IsSelected")
+            {
+                // Selection is tracked by toggling on each IsSelected change, not by reading the
+                // property. It therefore relies on changes alternating, starting from unselected.
+                _selected = !_selected;
+
+                if (_selected)
+                {
+                    // The sender is expected to be an ExtendedViewCell.
+                    var s = sender as ExtendedViewCell;
+                    _cellCore.SetBackgroundColor(s.SelectedBackgroundColor.ToAndroid());
+                }
+                else
+                {
+                    _cellCore.SetBackground(_unselectedBackground);
+                }
+            }
+        }
+    }
+}
