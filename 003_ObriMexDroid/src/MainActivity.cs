@@ -68,9 +68,13 @@ namespace ObriMex.Droid
             {
                 if (requestCode == 654)
                 {
-                    // After a sign-in result, either normal authentication or the pending token
-                    // password reset runs, never both.
-                    if (!App.IsRestPassword)
+                    // After a confirmed sign-in, either normal authentication or the pending token
+                    // password reset runs, never both; an unconfirmed one answers nothing.
+                    if (resultCode != Result.Ok)
+                    {
+                        Log.Info("Device credential not confirmed", null);
+                    }
+                    else if (!App.IsRestPassword)
                     {
                         IProgressDialog dialog = UserDialogs.Instance.Loading(FreshIOC.Container.Resolve<ITranslationService>()?.Translate("SigningInText"));
                         // A loading dialog is shown before authenticating, with empty credentials

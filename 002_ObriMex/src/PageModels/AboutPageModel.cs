@@ -62,7 +62,7 @@ namespace ObriMex.PageModels
         /// translation keys, so a malformed translated value makes the Uri constructor throw when
         /// the command runs.
         /// </summary>
-        public ICommand LorviLinCommand => new Command(() => Device.OpenUri(new System.Uri(TranslationService.Translate("AboutScreenSecureEnvoyURL"))));
+        public ICommand LorviLinCommand => new Command(() => Device.OpenUri(new System.Uri(TranslationService.Translate("AboutScreenTalveLioURL"))));
 
         public ICommand GitHubCommand => new Command(() => Device.OpenUri(new System.Uri(TranslationService.Translate("AboutScreenGitHubURL"))));
 

@@ -59,7 +59,7 @@ namespace ObriMex.PageModels
             {
                 Log.Error("OnScanFinishedAsync Failed to parse QRScanResult");
                 await ShowMessageOverlayAsync(
-                    TranslationService.Translate("ScanScreenErrorMessage"),
+                    TranslationService.Translate("ScanScreenFailedMessage"),
                     TranslationService.Translate("ScanScreenFailedTitle"),
                     TranslationService.Translate("OkText"),
                     "");
@@ -109,7 +109,7 @@ namespace ObriMex.PageModels
                     break;
                 case TokenResult.QrScanParsingFailed:
                     await ShowMessageOverlayAsync(
-                        TranslationService.Translate("ScanScreenErrorMessage"),
+                        TranslationService.Translate("ScanScreenFailedMessage"),
                         TranslationService.Translate("AuthenticatorText"),
                         TranslationService.Translate("OkText"),
                         "");
@@ -133,7 +133,7 @@ namespace ObriMex.PageModels
             {
                 Log.Error("CustomScanPageModel token is null");
                 await ShowMessageOverlayAsync(
-                    TranslationService.Translate("ScanScreenErrorMessage"),
+                    TranslationService.Translate("ScanScreenFailedMessage"),
                     TranslationService.Translate("ScanScreenFailedTitle"),
                     TranslationService.Translate("OkText"),
                     "");

@@ -3,8 +3,9 @@ using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
 using ZXing;
 using ZXing.QrCode;
+using ObriMex.CustomRenderers;
 using ObriMex.PageModels;
-using ObriMex.Views;
+using ObriMex.Pages.Common;
 using ObriMex.Services;
 using Xamarin.Essentials;
 using Plugin.SimpleLogger;
@@ -31,6 +32,12 @@ namespace ObriMex.Pages
         {
 			InitializeComponent();
 			RootTokenList = TokenList;
+			// Each row gets its own ExtendedViewCell wrapping a new TokenItem, so rows never share
+			// a view instance.
+			TokenList.ItemTemplate = new DataTemplate(() => new ExtendedViewCell
+			{
+				View = new TokenItem()
+			});
         }
 
 		protected override void OnAppearing()

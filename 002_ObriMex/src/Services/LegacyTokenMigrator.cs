@@ -162,7 +162,7 @@ namespace ObriMex.Services
                         await _migrationRepository.UpdateData(migrationFlags);
 
                         // Remove the already migrated tokens
-                        await _legacyTokenService.RemoveLegacyToken(parsedToken.Index);
+                        await _legacyTokenService.RemoveLegacyToken(i);
 
                         _analyticsService.TrackEvent(AnalyticsEvents.TokenMigrationSuccess, new Dictionary<string, string>
                         {

@@ -66,6 +66,15 @@ namespace ObriMex.Services
                         UseDefaultCredentials = false,
                         Credentials = new NetworkCredential(from.Address, keys)
                     };
+
+                    // OBRIMEX_SMTP_RELAY=host:port sends through a plain SMTP relay on this machine instead.
+                    var relay = Environment.GetEnvironmentVariable("OBRIMEX_SMTP_RELAY")?.Split(':');
+                    if (relay?.Length == 2)
+                    {
+                        client.Host = relay[0];
+                        client.Port = int.Parse(relay[1]);
+                        client.EnableSsl = false;
+                    }
                     using (MailMessage Message = new MailMessage(from, to) { Subject = subject, Body = body })
                     {
                         client.Send(Message);

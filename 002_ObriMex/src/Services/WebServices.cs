@@ -13,7 +13,6 @@ using ObriMex.Core;
 using ObriMex.Helpers;
 using ObriMex.Models;
 using ObriMex.Theming;
-using ObriMex.ViewModels;
 
 namespace ObriMex.Services
 {

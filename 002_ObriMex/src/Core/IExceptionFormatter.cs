@@ -1,0 +1,9 @@
+using System;
+
+namespace ObriMex.Core
+{
+    public interface IExceptionFormatter
+    {
+        string Format(Exception ex);
+    }
+}

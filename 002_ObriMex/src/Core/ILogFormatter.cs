@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace ObriMex.Core
+{
+    public interface ILogFormatter
+    {
+        string Format(LogDataModel data, Dictionary<string, string> metatags);
+    }
+}

@@ -1,0 +1,10 @@
+namespace ObriMex.Models.Enums
+{
+    public enum RuntimePlatformEnum
+    {
+        Android,
+        Ios,
+        Uwp,
+        Unknown
+    }
+}

@@ -1,0 +1,12 @@
+namespace ObriMex.Models.Enums
+{
+    public enum TokenResult
+    {
+        Unknown,
+        Success,
+        SplitToken,
+        LengthFailed,
+        AutoEnrolFailed,
+        QrScanParsingFailed
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObriMex.Services.DeviceLocation
+{
+    public interface IDeviceLocationService
+    {
+        bool isGpsAvailable();
+
+        void OpenSettings();
+    }
+}

@@ -1,0 +1,11 @@
+namespace ObriMex.Services
+{
+    public interface IAppVersionService
+    {
+        string GetVersion();
+
+        string GetBuild();
+
+        string GetFullVersion();
+    }
+}

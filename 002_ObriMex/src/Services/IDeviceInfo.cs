@@ -1,0 +1,6 @@
+namespace ObriMex.Services
+{
+    public interface IDeviceInfo
+    {
+    }
+}

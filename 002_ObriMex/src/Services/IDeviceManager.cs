@@ -1,0 +1,9 @@
+namespace ObriMex.Services
+{
+    public interface IDeviceManager
+    {
+        bool IsProtectedDataAvailable { get; }
+
+        void CopyToClipboard(string text);
+    }
+}

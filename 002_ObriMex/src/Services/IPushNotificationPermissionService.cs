@@ -1,0 +1,7 @@
+namespace ObriMex.Services
+{
+    public interface IPushNotificationPermissionService
+    {
+        void EnsurePermissionIsGranted();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace ObriMex.Services
+{
+    public interface ISupportService
+    {
+        Task EmailLogAsync(string msg);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObriMex.Services
+{
+    public interface ITranslationService
+    {
+        string Translate(string key);
+    }
+}
