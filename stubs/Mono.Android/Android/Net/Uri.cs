@@ -1,0 +1,32 @@
+// Stand-in for Mono.Android: android.net.Uri.
+namespace Android.Net
+{
+    public sealed class Uri : Java.Lang.Object
+    {
+        readonly string _text;
+
+        Uri(string text)
+        {
+            _text = text;
+        }
+
+        public static Uri Parse(string uriString)
+        {
+            return new Uri(uriString);
+        }
+
+        public string Scheme
+        {
+            get
+            {
+                var colon = _text.IndexOf(':');
+                return colon > 0 ? _text.Substring(0, colon) : null;
+            }
+        }
+
+        public override string ToString()
+        {
+            return _text;
+        }
+    }
+}

@@ -1,0 +1,85 @@
+// Stand-in for Mono.Android: the Java exceptions the stand-ins throw.
+namespace Java.Lang
+{
+    public class Throwable : System.Exception
+    {
+        public Throwable()
+        {
+        }
+
+        public Throwable(string message)
+            : base(message)
+        {
+        }
+
+        public Throwable(string message, System.Exception cause)
+            : base(message, cause)
+        {
+        }
+    }
+
+    public class Exception : Throwable
+    {
+        public Exception()
+        {
+        }
+
+        public Exception(string message)
+            : base(message)
+        {
+        }
+
+        public Exception(string message, System.Exception cause)
+            : base(message, cause)
+        {
+        }
+    }
+
+    public class Error : Throwable
+    {
+        public Error(string message)
+            : base(message)
+        {
+        }
+    }
+
+    public class RuntimeException : Exception
+    {
+        public RuntimeException(string message)
+            : base(message)
+        {
+        }
+    }
+
+    public class IllegalStateException : RuntimeException
+    {
+        public IllegalStateException(string message)
+            : base(message)
+        {
+        }
+    }
+
+    public class ClassNotFoundException : Exception
+    {
+        public ClassNotFoundException(string message)
+            : base(message)
+        {
+        }
+    }
+
+    public class NoSuchMethodError : Error
+    {
+        public NoSuchMethodError(string message)
+            : base(message)
+        {
+        }
+    }
+
+    public class NoSuchFieldError : Error
+    {
+        public NoSuchFieldError(string message)
+            : base(message)
+        {
+        }
+    }
+}
