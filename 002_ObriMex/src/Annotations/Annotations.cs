@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics.CodeAnalysis;
 
 namespace ObriMex.Annotations
 {
@@ -131,4 +132,11 @@ namespace ObriMex.Annotations
     /// </code></example>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class PureAttribute : Attribute { }
+
+    /// <summary>
+    /// Marker only; the method raises INotifyPropertyChanged.PropertyChanged for the named property.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    { }
 }

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using Android.Graphics.Drawables;
 using Android.Views;
+using View = Android.Views.View;
 using ObriMex.CustomRenderers;
 using ObriMex.Droid.CustomRenderers;
 using Xamarin.Forms;

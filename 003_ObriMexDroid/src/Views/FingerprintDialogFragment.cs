@@ -11,8 +11,8 @@ namespace ObriMex.Droid.Views
 {
     /// <summary>
     /// The app's own fingerprint dialog for API 23 to 27: listens for a fingerprint while shown,
-    /// calls onSuccess and closes on a match, reports a miss and calls onFailure; Close calls
-    /// onFailure and closes.
+    /// calls onSuccess and closes on a match, reports a miss and calls onFailure, and calls
+    /// onFailure and closes when the scan is cancelled.
     /// </summary>
     public class FingerprintDialogFragment : AndroidX.Fragment.App.DialogFragment
     {
@@ -30,21 +30,13 @@ namespace ObriMex.Droid.Views
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            Dialog?.SetTitle(_translationService.Translate("FingerprintDialogFragment_Title"));
-
-            var layout = new LinearLayout(Context) { Orientation = Orientation.Vertical };
-            layout.AddView(new TextView(Context) { Text = _translationService.Translate("FingerprintDialogFragment_FingerprintDescription") });
-            _status = new TextView(Context) { Text = _translationService.Translate("FingerprintDialogFragment_FingerprintStatus_TouchSensor") };
-            layout.AddView(_status);
-
-            var cancel = new Button(Context) { Text = _translationService.Translate("FingerprintDialogFragment_CancelButton") };
-            cancel.Click += (sender, e) =>
+            _status = new TextView(Context)
             {
-                _onFailure?.Invoke();
-                Dismiss();
+                Text = _translationService.Translate("FingerprintDialogFragment_Title") + "\n" +
+                       _translationService.Translate("FingerprintDialogFragment_FingerprintDescription") + "\n" +
+                       _translationService.Translate("FingerprintDialogFragment_FingerprintStatus_TouchSensor")
             };
-            layout.AddView(cancel);
-            return layout;
+            return _status;
         }
 
         public override void OnResume()
@@ -81,6 +73,12 @@ namespace ObriMex.Droid.Views
             {
                 _fragment._status.Text = _fragment._translationService.Translate("FingerprintDialogFragment_FingerprintStatus_NotRecognised");
                 _fragment._onFailure?.Invoke();
+            }
+
+            public override void OnAuthenticationError(int errMsgId, string errString)
+            {
+                _fragment._onFailure?.Invoke();
+                _fragment.Dismiss();
             }
         }
     }

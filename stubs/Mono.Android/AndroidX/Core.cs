@@ -167,7 +167,7 @@ namespace AndroidX.Core.Hardware.Fingerprint
 
         public bool HasEnrolledFingerprints => DeviceHost.FingerprintEnrolled;
 
-        public void Authenticate(CryptoObject crypto, int flags, CancellationSignal cancel, AuthenticationCallback callback, Handler handler)
+        public void Authenticate(CryptoObject crypto, int flags, AndroidX.Core.OS.CancellationSignal cancel, AuthenticationCallback callback, Handler handler)
         {
             var item = new Item(crypto, callback);
             DeviceHost.AddItem(item);
@@ -243,6 +243,29 @@ namespace AndroidX.Core.Hardware.Fingerprint
                     _callback?.OnAuthenticationError(FingerprintErrorCanceled, "Fingerprint operation canceled.");
                 }
             }
+        }
+    }
+}
+
+namespace AndroidX.Core.OS
+{
+    /// <summary>
+    /// androidx.core.os.CancellationSignal: cancels a pending operation such as a fingerprint scan.
+    /// </summary>
+    public sealed class CancellationSignal : Java.Lang.Object
+    {
+        private readonly Android.OS.CancellationSignal _signal = new Android.OS.CancellationSignal();
+
+        public bool IsCanceled => _signal.IsCanceled;
+
+        public void Cancel()
+        {
+            _signal.Cancel();
+        }
+
+        internal void WhenCanceled(Action action)
+        {
+            _signal.WhenCanceled(action);
         }
     }
 }

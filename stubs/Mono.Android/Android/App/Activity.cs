@@ -42,10 +42,12 @@ namespace Android.App
 
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
+            Application?.DispatchActivityLifecycle(c => c.OnActivityCreated(this, savedInstanceState));
         }
 
         protected virtual void OnStart()
         {
+            Application?.DispatchActivityLifecycle(c => c.OnActivityStarted(this));
         }
 
         protected virtual void OnRestart()
@@ -54,18 +56,22 @@ namespace Android.App
 
         protected virtual void OnResume()
         {
+            Application?.DispatchActivityLifecycle(c => c.OnActivityResumed(this));
         }
 
         protected virtual void OnPause()
         {
+            Application?.DispatchActivityLifecycle(c => c.OnActivityPaused(this));
         }
 
         protected virtual void OnStop()
         {
+            Application?.DispatchActivityLifecycle(c => c.OnActivityStopped(this));
         }
 
         protected virtual void OnDestroy()
         {
+            Application?.DispatchActivityLifecycle(c => c.OnActivityDestroyed(this));
         }
 
         protected virtual void OnNewIntent(Intent intent)

@@ -1,5 +1,7 @@
 // Stand-in for Mono.Android: android.app.Application, the app's process-wide context.
 using System;
+using System.Collections.Generic;
+using Android.OS;
 using Android.Content;
 using Android.Runtime;
 
@@ -27,6 +29,50 @@ namespace Android.App
 
         public virtual void OnTerminate()
         {
+        }
+
+        private readonly List<IActivityLifecycleCallbacks> _lifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
+
+        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)
+        {
+            lock (_lifecycleCallbacks)
+            {
+                _lifecycleCallbacks.Add(callback);
+            }
+        }
+
+        /// <summary>
+        /// Activity's base lifecycle methods report here, as Android does from super.onCreate etc.
+        /// </summary>
+        internal void DispatchActivityLifecycle(Action<IActivityLifecycleCallbacks> call)
+        {
+            IActivityLifecycleCallbacks[] callbacks;
+            lock (_lifecycleCallbacks)
+            {
+                callbacks = _lifecycleCallbacks.ToArray();
+            }
+
+            foreach (var callback in callbacks)
+            {
+                call(callback);
+            }
+        }
+
+        public interface IActivityLifecycleCallbacks
+        {
+            void OnActivityCreated(Activity activity, Bundle savedInstanceState);
+
+            void OnActivityDestroyed(Activity activity);
+
+            void OnActivityPaused(Activity activity);
+
+            void OnActivityResumed(Activity activity);
+
+            void OnActivitySaveInstanceState(Activity activity, Bundle outState);
+
+            void OnActivityStarted(Activity activity);
+
+            void OnActivityStopped(Activity activity);
         }
     }
 }

@@ -76,6 +76,20 @@ namespace Xamarin.Forms.Platform.Android
             Start();
         }
 
+        /// <summary>
+        /// The back key goes to the main page first (a NavigationPage pops); only when it is not
+        /// handled there does the activity finish.
+        /// </summary>
+        public override void OnBackPressed()
+        {
+            if (_application?.MainPage?.SendBackButtonPressed() == true)
+            {
+                return;
+            }
+
+            base.OnBackPressed();
+        }
+
         protected override void OnResume()
         {
             base.OnResume();
