@@ -183,7 +183,8 @@ namespace AndroidHost
         {
             var scanner = Screen.Elements().OfType<ZXingScannerView>().FirstOrDefault()
                           ?? throw new InvalidOperationException("the camera is not open");
-            var matrix = new QRCodeWriter().encode(text, BarcodeFormat.QR_CODE, 400, 400);
+            var matrix = new QRCodeWriter().encode(text, BarcodeFormat.QR_CODE, 400, 400,
+                new Dictionary<EncodeHintType, object> { { EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.M } });
             var frame = new byte[matrix.Width * matrix.Height];
             for (var y = 0; y < matrix.Height; y++)
             {

@@ -36,7 +36,11 @@ namespace AndroidHost
             var text = new StringBuilder();
             var activity = Android.App.DeviceHost.CurrentActivity;
             var page = CurrentPage;
-            if (activity is Xamarin.Forms.Platform.Android.FormsAppCompatActivity && page != null)
+            if (!Android.App.DeviceHost.IsInForeground)
+            {
+                text.AppendLine("=== home screen (the app is in the background) ===");
+            }
+            else if (activity is Xamarin.Forms.Platform.Android.FormsAppCompatActivity && page != null)
             {
                 text.AppendLine($"=== {page.Title} ===");
                 var titleView = NavigationPage.GetTitleView(page);
@@ -251,6 +255,8 @@ namespace AndroidHost
                     return "(busy)";
                 case Image image when image.Source is FileImageSource file && !Tappable(image):
                     return $"(image {file.File})";
+                case Image image when image.Source is StreamImageSource && !Tappable(image):
+                    return "(image from the organisation's branding)";
                 case View view when Tappable(view) && !(view is Label):
                     return $"[{Name(view)}]";
                 default:
