@@ -177,24 +177,40 @@ namespace AndroidHost
 
         /// <summary>
         /// The camera sees a QR code of the text: it is rendered with ZXing.Net and handed to the
-        /// scanner view as a grey frame.
+        /// scanner view as grey frames, one per mask pattern, until the view reads it.
         /// </summary>
         private static void Scan(string text)
         {
             var scanner = Screen.Elements().OfType<ZXingScannerView>().FirstOrDefault()
                           ?? throw new InvalidOperationException("the camera is not open");
-            var matrix = new QRCodeWriter().encode(text, BarcodeFormat.QR_CODE, 400, 400,
-                new Dictionary<EncodeHintType, object> { { EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.M } });
-            var frame = new byte[matrix.Width * matrix.Height];
-            for (var y = 0; y < matrix.Height; y++)
+            var read = false;
+            ScanResultDelegate seen = result => read = true;
+            scanner.OnScanResult += seen;
+            try
             {
-                for (var x = 0; x < matrix.Width; x++)
+                for (var mask = 0; mask < 8 && !read; mask++)
                 {
-                    frame[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
+                    var matrix = new QRCodeWriter().encode(text, BarcodeFormat.QR_CODE, 400, 400, new Dictionary<EncodeHintType, object>
+                    {
+                        { EncodeHintType.ERROR_CORRECTION, ZXing.QrCode.Internal.ErrorCorrectionLevel.M },
+                        { EncodeHintType.QR_MASK_PATTERN, mask }
+                    });
+                    var frame = new byte[matrix.Width * matrix.Height];
+                    for (var y = 0; y < matrix.Height; y++)
+                    {
+                        for (var x = 0; x < matrix.Width; x++)
+                        {
+                            frame[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
+                        }
+                    }
+
+                    scanner.ProcessFrame(frame, matrix.Width, matrix.Height);
                 }
             }
-
-            scanner.ProcessFrame(frame, matrix.Width, matrix.Height);
+            finally
+            {
+                scanner.OnScanResult -= seen;
+            }
         }
 
         /// <summary>

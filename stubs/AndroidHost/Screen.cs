@@ -161,6 +161,10 @@ namespace AndroidHost
                     return LabelText(label);
                 case Entry entry:
                     return string.IsNullOrEmpty(entry.AutomationId) ? entry.Placeholder : entry.AutomationId;
+                case Layout layout when string.IsNullOrEmpty(layout.AutomationId):
+                    var labels = new List<Element>();
+                    Collect(layout, labels);
+                    return string.Join(" ", labels.OfType<Label>().Select(LabelText).Where(t => !string.IsNullOrEmpty(t)));
                 default:
                     return (element as VisualElement)?.AutomationId;
             }

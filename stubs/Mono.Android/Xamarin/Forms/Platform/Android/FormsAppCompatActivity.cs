@@ -8,7 +8,8 @@ namespace Xamarin.Forms.Platform.Android
 {
     /// <summary>
     /// After LoadApplication: the first OnStart sends Application start, OnStop sends sleep and the
-    /// next OnStart resume; the page on screen gets Appearing on OnResume and Disappearing on OnPause.
+    /// next OnStart resume; the page on screen gets Appearing when first resumed and Disappearing when
+    /// the activity is destroyed, as the page's view is attached to and detached from the window.
     /// Forms' alerts and action sheets from the application's pages become DeviceHost open items.
     /// </summary>
     public class FormsAppCompatActivity : global::AndroidX.AppCompat.App.AppCompatActivity
@@ -96,11 +97,6 @@ namespace Xamarin.Forms.Platform.Android
             _platform?.Show();
         }
 
-        protected override void OnPause()
-        {
-            _platform?.Hide();
-            base.OnPause();
-        }
 
         protected override void OnStop()
         {
@@ -116,6 +112,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, "Xamarin.SendAlert");
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet");
+            _platform?.Hide();
             _platform?.Dispose();
             _platform = null;
             if (_latest == this)

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace ObriMex.Tests
+{
+    public class StoreTests
+    {
+        private const string Secret = "JBSWY3DPEHPK3PXP";
+
+        [Fact]
+        public void OldAppTokensMoveOnceAndAnUnreadableEntryIsSkipped()
+        {
+            var dataDirectory = HostSession.NewDataDirectory();
+            var prefs = Path.Combine(dataDirectory, "shared_prefs", "com.lorvilin.softtoken_preferences.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(prefs));
+            File.WriteAllText(prefs, "<?xml version='1.0' encoding='utf-8' standalone='yes' ?>\n<map>\n" +
+                "    <string name=\"Desc0\">Old Work</string>\n    <string name=\"Seed0\">JBSWY3DP</string>\n    <string name=\"Seed20\">EHPK3PXP</string>\n    <int name=\"Period0\" value=\"30\" />\n" +
+                "    <string name=\"Desc1\">Broken</string>\n    <string name=\"Seed1\">GEZDGNBVGY3TQOJQ</string>\n    <string name=\"Period1\">soon</string>\n" +
+                "    <string name=\"Desc2\">Old Home</string>\n    <string name=\"Seed2\">GEZDGNBVGY3TQOJQ</string>\n</map>\n");
+
+            using (var host = new HostSession(dataDirectory).Started())
+            {
+                var screen = host.WaitFor("2. Old Home");
+                var code = Regex.Match(screen, @"1\. Old Work  Old Work  (\d{6})").Groups[1].Value;
+                Assert.Contains(code, new[] { StartTests.Totp(Secret, StartTests.Step()), StartTests.Totp(Secret, StartTests.Step() - 1) });
+                Assert.DoesNotContain("Broken", screen);
+            }
+
+            var left = File.ReadAllText(prefs);
+            Assert.DoesNotContain("Seed0", left);
+            Assert.DoesNotContain("\"Seed2\"", left);
+            Assert.Contains("Seed1", left);
+            using (var host = new HostSession(dataDirectory))
+            {
+                var screen = host.WaitFor("2. Old Home");
+                Assert.DoesNotContain("3. ", screen);
+            }
+        }
+
+        [Fact]
+        public void SecretsAreStoredEncryptedAndAnOldPluginValueIsCopiedAcross()
+        {
+            string dataDirectory;
+            using (var host = new HostSession().Started())
+            {
+                dataDirectory = host.DataDirectory;
+                host.Send("tap Menu");
+                host.Send("tap Add Token");
+                host.Send("type UserIdEntry ann");
+                host.Send("type TokenKeyEntry " + Secret);
+                host.Send("tap AddManualTokenButton");
+                host.WaitFor("1. ann");
+            }
+
+            foreach (var file in Directory.GetFiles(dataDirectory, "*", SearchOption.AllDirectories))
+            {
+                Assert.DoesNotContain(Secret, File.ReadAllText(file));
+            }
+
+            // The value moves to the old plugin's store only, as an earlier version kept it.
+            var tokenFile = Directory.GetFiles(Path.Combine(dataDirectory, "secure")).Single(f => Guid.TryParse(Path.GetFileName(f), out _));
+            var key = Path.GetFileName(tokenFile);
+            var previous = Environment.GetEnvironmentVariable("OBRIMEX_DATA_DIR");
+            Environment.SetEnvironmentVariable("OBRIMEX_DATA_DIR", dataDirectory);
+            try
+            {
+                var value = new ObriMex.Droid.Services.AndroidSecureStorage().Get(key).Result;
+                Plugin.SecureStorage.CrossSecureStorage.Current.SetValue(key, value);
+                File.Delete(tokenFile);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OBRIMEX_DATA_DIR", previous);
+            }
+
+            using (var host = new HostSession(dataDirectory))
+            {
+                var code = Regex.Match(host.WaitFor("1. ann"), @"1\. ann  ann  (\d{6})").Groups[1].Value;
+                Assert.Contains(code, new[] { StartTests.Totp(Secret, StartTests.Step()), StartTests.Totp(Secret, StartTests.Step() - 1) });
+            }
+
+            Assert.True(File.Exists(tokenFile));
+        }
+    }
+}
