@@ -55,6 +55,12 @@ namespace ObriMex.Tests
                 host.WaitFor("Sorry Your Device has failed to complete enrolment.");
                 host.Send("tap OK");
                 host.WaitFor("=== Add Token ===");
+                host.Send("tap Scan QR Code");
+                host.WaitFor("(camera: scanning)");
+                host.Send("scan otpauth://totp/LorviLin:x?secret=ABCDEFGHIJKLMN");
+                host.WaitFor("exceeds the allowed length");
+                host.Send("tap OK");
+                host.WaitFor("=== Add Token ===");
 
                 var qr = _server.CreateUser("frank", "A", 13);
                 _server.Dispose();

@@ -91,9 +91,10 @@ namespace ObriMex.Services
                 parsedScanResult.Period,
                 parsedScanResult.Issuer);
 
-            // This line runs before any status check, so a LengthFailed result (null Token) throws
-            // here.
-            tokenResult.Token.IsUnlockingRequired = SoftTokenFlagsHelper.IsUnlockingRequired(parsedScanResult.Flags);
+            if (tokenResult.Status != TokenResult.LengthFailed)
+            {
+                tokenResult.Token.IsUnlockingRequired = SoftTokenFlagsHelper.IsUnlockingRequired(parsedScanResult.Flags);
+            }
 
             var isAutoEnrolEnabled = SoftTokenFlagsHelper.IsAutoEnrolmentEnabled(parsedScanResult.Flags);
 
@@ -130,7 +131,7 @@ namespace ObriMex.Services
 
             // This is set only after the flag steps above, because it depends on IsPushEnabled
             // having been set from the flags.
-            if (tokenResult.Token.IsUnlockingRequired && tokenResult.Token.IsPushEnabled)
+            if (tokenResult.Status != TokenResult.LengthFailed && tokenResult.Token.IsUnlockingRequired && tokenResult.Token.IsPushEnabled)
             {
                 tokenResult.Token.IsBothPushAndBio = true;
             }
