@@ -60,15 +60,14 @@ namespace ObriMex.Tests
                 Assert.DoesNotContain(Secret, File.ReadAllText(file));
             }
 
-            // The value moves to the old plugin's store only, as an earlier version kept it.
+            // The secret is then only in the old plugin's store, as an earlier version kept it.
             var tokenFile = Directory.GetFiles(Path.Combine(dataDirectory, "secure")).Single(f => Guid.TryParse(Path.GetFileName(f), out _));
             var key = Path.GetFileName(tokenFile);
             var previous = Environment.GetEnvironmentVariable("OBRIMEX_DATA_DIR");
             Environment.SetEnvironmentVariable("OBRIMEX_DATA_DIR", dataDirectory);
             try
             {
-                var value = new ObriMex.Droid.Services.AndroidSecureStorage().Get(key).Result;
-                Plugin.SecureStorage.CrossSecureStorage.Current.SetValue(key, value);
+                Plugin.SecureStorage.CrossSecureStorage.Current.SetValue(key, ObriMex.Helpers.StringCipherHelper.Encrypt(Secret, ObriMex.App.Password));
                 File.Delete(tokenFile);
             }
             finally
