@@ -12,11 +12,6 @@ namespace Acr.UserDialogs
         Task AlertAsync(string message, string title = null, string okText = null);
 
         /// <summary>
-        /// Shows a question with OK and cancel buttons; true for OK.
-        /// </summary>
-        Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null);
-
-        /// <summary>
         /// Asks for a line of text; Ok is false when cancelled.
         /// </summary>
         Task<PromptResult> PromptAsync(string message, string title = null, string okText = null, string cancelText = null, string placeholder = "");

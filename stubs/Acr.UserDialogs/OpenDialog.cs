@@ -29,7 +29,7 @@ namespace Acr.UserDialogs
         }
 
         /// <summary>
-        /// The kind (Alert, Confirm, Prompt, Action sheet) and title, the message, the entry's
+        /// The kind (Alert, Prompt, Action sheet) and title, the message, the entry's
         /// placeholder for a prompt, and the buttons or options in order.
         /// </summary>
         public string Describe()

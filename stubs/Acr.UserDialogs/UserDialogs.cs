@@ -124,28 +124,6 @@ namespace Acr.UserDialogs
             return result.Task;
         }
 
-        public Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null)
-        {
-            string ok = okText ?? "OK";
-            string cancel = cancelText ?? "Cancel";
-            var result = new TaskCompletionSource<bool>();
-            UserDialogs.Add(new OpenDialog("Confirm", title, message, new[] { ok, cancel }, null, line =>
-            {
-                if (OpenDialog.Matches(line, ok))
-                {
-                    return () => result.TrySetResult(true);
-                }
-
-                if (OpenDialog.Matches(line, cancel) || OpenDialog.Matches(line, "cancel"))
-                {
-                    return () => result.TrySetResult(false);
-                }
-
-                return null;
-            }));
-            return result.Task;
-        }
-
         public Task<PromptResult> PromptAsync(string message, string title = null, string okText = null, string cancelText = null, string placeholder = "")
         {
             string ok = okText ?? "OK";
