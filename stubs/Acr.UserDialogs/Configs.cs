@@ -54,9 +54,6 @@ namespace Acr.UserDialogs
     /// </summary>
     public interface IProgressDialog : IDisposable
     {
-        string Title { get; set; }
-        bool IsShowing { get; }
-        void Show();
         void Hide();
     }
 }

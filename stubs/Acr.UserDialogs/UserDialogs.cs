@@ -7,8 +7,8 @@ using System.Threading.Tasks;
 namespace Acr.UserDialogs
 {
     /// <summary>
-    /// Entry point of the dialogs. Each dialog becomes an open item (OpenItems, newest last; Open
-    /// is the newest) until it is answered; the loading dialog's text is LoadingText.
+    /// Entry point of the dialogs. Each dialog becomes an open item (Open is the newest) until it
+    /// is answered; the loading dialog's text is LoadingText.
     /// </summary>
     public static class UserDialogs
     {
@@ -35,17 +35,6 @@ namespace Acr.UserDialogs
                 lock (Sync)
                 {
                     return Items.LastOrDefault();
-                }
-            }
-        }
-
-        public static IReadOnlyList<OpenDialog> OpenItems
-        {
-            get
-            {
-                lock (Sync)
-                {
-                    return Items.ToArray();
                 }
             }
         }
@@ -213,8 +202,6 @@ namespace Acr.UserDialogs
         }
 
         public string Title { get; set; }
-
-        public bool IsShowing => UserDialogs.CurrentLoading == this;
 
         public void Show()
         {

@@ -21,23 +21,7 @@ namespace TinyIoC
         private static HashSet<Type> _building;
 
         /// <summary>
-        /// Registers an existing object: every resolve of RegisterType gives this object.
-        /// </summary>
-        public RegisterOptions Register<RegisterType>(RegisterType instance) where RegisterType : class
-        {
-            if (instance == null)
-            {
-                throw new ArgumentNullException(nameof(instance));
-            }
-
-            var registration = new Registration(instance.GetType()) { Instance = instance, IsInstance = true, IsSingleton = true };
-            Add(typeof(RegisterType), registration);
-            return new RegisterOptions(registration);
-        }
-
-        /// <summary>
-        /// Registers RegisterImplementation for RegisterType; a singleton unless AsMultiInstance is
-        /// called on the result.
+        /// Registers RegisterImplementation for RegisterType, as a singleton.
         /// </summary>
         public RegisterOptions Register<RegisterType, RegisterImplementation>()
             where RegisterType : class
@@ -233,17 +217,6 @@ namespace TinyIoC
             {
                 CheckNotInstance();
                 _registration.IsSingleton = true;
-                return this;
-            }
-
-            /// <summary>
-            /// A new object for every resolve.
-            /// </summary>
-            public RegisterOptions AsMultiInstance()
-            {
-                CheckNotInstance();
-                _registration.IsSingleton = false;
-                _registration.Instance = null;
                 return this;
             }
 

@@ -6,8 +6,6 @@ namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
-        Activity Activity { get; }
-
         void Init(Activity activity, Bundle bundle);
     }
 
@@ -21,8 +19,6 @@ namespace Plugin.CurrentActivity
         sealed class CurrentActivityImplementation : ICurrentActivity
         {
             Activity _initActivity;
-
-            public Activity Activity => DeviceHost.CurrentActivity ?? _initActivity;
 
             public void Init(Activity activity, Bundle bundle)
             {

@@ -15,7 +15,6 @@ namespace Plugin.SimpleLogger
         void Debug(string message);
         void Info(string message);
         void Warning(string message);
-        void Error(string message);
 
         /// <summary>
         /// The whole log file's text ("" when nothing was logged yet).
@@ -36,8 +35,6 @@ namespace Plugin.SimpleLogger
         public void Info(string message) => Write("INFO", message);
 
         public void Warning(string message) => Write("WARNING", message);
-
-        public void Error(string message) => Write("ERROR", message);
 
         public string GetAllLogContent()
         {

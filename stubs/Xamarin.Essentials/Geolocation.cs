@@ -12,44 +12,8 @@ namespace Xamarin.Essentials
         Miles,
     }
 
-    public enum GeolocationAccuracy
-    {
-        Default,
-        Lowest,
-        Low,
-        Medium,
-        High,
-        Best,
-    }
-
-    public class GeolocationRequest
-    {
-        public GeolocationRequest()
-        {
-        }
-
-        public GeolocationRequest(GeolocationAccuracy accuracy)
-        {
-            DesiredAccuracy = accuracy;
-        }
-
-        public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
-        {
-            DesiredAccuracy = accuracy;
-            Timeout = timeout;
-        }
-
-        public GeolocationAccuracy DesiredAccuracy { get; set; }
-
-        public TimeSpan Timeout { get; set; }
-    }
-
     public class Location
     {
-        public Location()
-        {
-        }
-
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
@@ -104,17 +68,6 @@ namespace Xamarin.Essentials
 
         public static Task<Location> GetLocationAsync()
         {
-            return Read();
-        }
-
-        public static Task<Location> GetLocationAsync(GeolocationRequest request)
-        {
-            return Read();
-        }
-
-        public static Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken)
-        {
-            cancelToken.ThrowIfCancellationRequested();
             return Read();
         }
 

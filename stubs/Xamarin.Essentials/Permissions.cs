@@ -14,7 +14,6 @@ namespace Xamarin.Essentials
         Denied,
         Disabled,
         Granted,
-        Restricted,
     }
 
     public class PermissionException : UnauthorizedAccessException

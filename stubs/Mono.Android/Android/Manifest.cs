@@ -12,7 +12,6 @@ namespace Android
             public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
             public const string UseBiometric = "android.permission.USE_BIOMETRIC";
             public const string UseFingerprint = "android.permission.USE_FINGERPRINT";
-            public const string WakeLock = "android.permission.WAKE_LOCK";
         }
     }
 }

@@ -28,25 +28,6 @@ namespace AndroidX.Fragment.App
 
         internal FragmentActivity Activity { get; }
 
-        public IList<Fragment> Fragments
-        {
-            get
-            {
-                lock (_fragments)
-                {
-                    return _fragments.ToArray();
-                }
-            }
-        }
-
-        public Fragment FindFragmentByTag(string tag)
-        {
-            lock (_fragments)
-            {
-                return _fragments.Find(f => f.Tag == tag);
-            }
-        }
-
         internal void Add(Fragment fragment)
         {
             lock (_fragments)
@@ -73,8 +54,6 @@ namespace AndroidX.Fragment.App
         public string Tag { get; internal set; }
 
         public View View { get; internal set; }
-
-        public bool IsAdded => Activity != null;
 
         public virtual void OnCreate(Bundle savedInstanceState)
         {
@@ -103,8 +82,6 @@ namespace AndroidX.Fragment.App
     /// </summary>
     public class DialogFragment : Fragment
     {
-        public bool Cancelable { get; set; } = true;
-
         public void Show(FragmentManager manager, string tag)
         {
             Activity = manager.Activity;

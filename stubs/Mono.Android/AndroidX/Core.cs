@@ -45,12 +45,6 @@ namespace AndroidX.Core.App
                 _notification.ChannelId = channelId;
             }
 
-            public Builder SetChannelId(string channelId)
-            {
-                _notification.ChannelId = channelId;
-                return this;
-            }
-
             public Builder SetDefaults(int defaults)
             {
                 return this;
@@ -255,8 +249,6 @@ namespace AndroidX.Core.OS
     public sealed class CancellationSignal : Java.Lang.Object
     {
         private readonly Android.OS.CancellationSignal _signal = new Android.OS.CancellationSignal();
-
-        public bool IsCanceled => _signal.IsCanceled;
 
         public void Cancel()
         {

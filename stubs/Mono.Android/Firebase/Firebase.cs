@@ -27,11 +27,6 @@ namespace Firebase.Messaging
         public virtual void OnMessageReceived(RemoteMessage message)
         {
         }
-
-        public override IBinder OnBind(Intent intent)
-        {
-            return null;
-        }
     }
 }
 
@@ -44,11 +39,6 @@ namespace Firebase.Iid
         /// </summary>
         public virtual void OnTokenRefresh()
         {
-        }
-
-        public override IBinder OnBind(Intent intent)
-        {
-            return null;
         }
     }
 

@@ -160,12 +160,6 @@ namespace Android.App
                 return this;
             }
 
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler)
-            {
-                Neutral = (text, handler);
-                return this;
-            }
-
             public Builder SetCancelable(bool cancelable)
             {
                 Cancelable = cancelable;

@@ -27,10 +27,6 @@ namespace Android.App
         {
         }
 
-        public virtual void OnTerminate()
-        {
-        }
-
         private readonly List<IActivityLifecycleCallbacks> _lifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback)

@@ -7,15 +7,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-
-        public string Icon { get; set; }
-
-        public string Theme { get; set; }
-
-        public bool AllowBackup { get; set; }
-
-        public bool Debuggable { get; set; }
     }
 
     /// <summary>
@@ -35,8 +26,6 @@ namespace Android.App
 
         public bool NoHistory { get; set; }
 
-        public bool Exported { get; set; }
-
         public LaunchMode LaunchMode { get; set; }
 
         public ConfigChanges ConfigurationChanges { get; set; }
@@ -47,16 +36,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ServiceAttribute : Attribute
     {
-        public bool Exported { get; set; }
-
-        public string Name { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class BroadcastReceiverAttribute : Attribute
-    {
-        public bool Enabled { get; set; }
-
         public bool Exported { get; set; }
     }
 
@@ -73,14 +52,11 @@ namespace Android.App
         }
 
         public string[] Actions { get; }
-
-        public string[] Categories { get; set; }
     }
 
     public enum Result
     {
         Canceled = 0,
-        FirstUser = 1,
         Ok = -1,
     }
 }

@@ -20,8 +20,6 @@ namespace Android.App
         /// </summary>
         public bool IsKeyguardSecure => DeviceHost.ScreenLockEnabled;
 
-        public bool IsDeviceSecure => DeviceHost.ScreenLockEnabled;
-
         /// <summary>
         /// The screen is locked now (DeviceHost.ScreenLocked).
         /// </summary>

@@ -9,10 +9,7 @@ namespace Android.App
     public enum NotificationImportance
     {
         None = 0,
-        Min = 1,
-        Low = 2,
         Default = 3,
-        High = 4,
         Max = 5,
     }
 
@@ -20,9 +17,6 @@ namespace Android.App
     public enum NotificationDefaults
     {
         All = -1,
-        Sound = 1,
-        Vibrate = 2,
-        Lights = 4,
     }
 
     public enum NotificationPriority
@@ -203,16 +197,6 @@ namespace Android.App
             {
                 DeviceHost.RaiseChanged();
             }
-        }
-
-        public void CancelAll()
-        {
-            lock (this)
-            {
-                _posted.Clear();
-            }
-
-            DeviceHost.RaiseChanged();
         }
 
         internal void Remove(Notification notification)

@@ -8,11 +8,8 @@ namespace Android.App
     public enum PendingIntentFlags
     {
         OneShot = 0x40000000,
-        NoCreate = 0x20000000,
-        CancelCurrent = 0x10000000,
         UpdateCurrent = 0x08000000,
         Immutable = 0x04000000,
-        Mutable = 0x02000000,
     }
 
     /// <summary>
@@ -25,7 +22,6 @@ namespace Android.App
         {
             Activity,
             Service,
-            Broadcast,
         }
 
         readonly Kind _kind;
@@ -54,11 +50,6 @@ namespace Android.App
         public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
             return new PendingIntent(Kind.Service, context, requestCode, intent, flags);
-        }
-
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-        {
-            return new PendingIntent(Kind.Broadcast, context, requestCode, intent, flags);
         }
 
         /// <summary>
@@ -93,14 +84,6 @@ namespace Android.App
                 default:
                     DeviceHost.SendBroadcast(intent);
                     break;
-            }
-        }
-
-        public void Cancel()
-        {
-            lock (this)
-            {
-                _canceled = true;
             }
         }
 

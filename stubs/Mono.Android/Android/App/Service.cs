@@ -34,8 +34,6 @@ namespace Android.App
         {
         }
 
-        public abstract IBinder OnBind(Intent intent);
-
         internal virtual bool CanStop => true;
 
         public void StopSelf()
@@ -52,11 +50,6 @@ namespace Android.App
         readonly Queue<Intent> _queue = new Queue<Intent>();
         readonly string _name;
         bool _working;
-
-        protected IntentService()
-            : this("IntentService")
-        {
-        }
 
         protected IntentService(string name)
         {
@@ -79,11 +72,6 @@ namespace Android.App
             DeviceHost.BackgroundWorkStarted();
             new Thread(Work) { Name = "IntentService[" + _name + "]", IsBackground = true }.Start();
             return StartCommandResult.NotSticky;
-        }
-
-        public override IBinder OnBind(Intent intent)
-        {
-            return null;
         }
 
         protected abstract void OnHandleIntent(Intent intent);

@@ -29,8 +29,6 @@ namespace Android.Content
         {
         }
 
-        public virtual Context ApplicationContext => Application.Context;
-
         public virtual string PackageName => DeviceHost.Package.Name;
 
         public virtual PackageManager PackageManager => PackageManager.Instance;
@@ -40,10 +38,6 @@ namespace Android.Content
         public virtual Resources Resources => Resources.ForApp;
 
         public virtual IExecutor MainExecutor => MainThreadExecutor.Instance;
-
-        public virtual Java.IO.File FilesDir => Folder("files");
-
-        public virtual Java.IO.File CacheDir => Folder("cache");
 
         /// <summary>
         /// The device's manager for the name (Context.NotificationService, KeyguardService,
@@ -91,11 +85,6 @@ namespace Android.Content
             return DeviceHost.StartService(service);
         }
 
-        public virtual void SendBroadcast(Intent intent)
-        {
-            DeviceHost.SendBroadcast(intent);
-        }
-
         public virtual Permission CheckSelfPermission(string permission)
         {
             return DeviceHost.CheckPermission(permission);
@@ -107,13 +96,6 @@ namespace Android.Content
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode)
         {
             return SharedPreferences.Open(name);
-        }
-
-        static Java.IO.File Folder(string name)
-        {
-            var path = Path.Combine(DeviceHost.DataDirectory, name);
-            Directory.CreateDirectory(path);
-            return new Java.IO.File(path);
         }
     }
 

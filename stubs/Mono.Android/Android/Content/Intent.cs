@@ -8,7 +8,6 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        NoHistory = 0x40000000,
         SingleTop = 0x20000000,
         NewTask = 0x10000000,
         ClearTop = 0x04000000,
@@ -23,10 +22,6 @@ namespace Android.Content
 
         Bundle _extras;
         readonly List<string> _categories = new List<string>();
-
-        public Intent()
-        {
-        }
 
         public Intent(string action)
         {
@@ -63,8 +58,6 @@ namespace Android.Content
 
         public ActivityFlags Flags { get; set; }
 
-        public ICollection<string> Categories => _categories.Count == 0 ? null : new List<string>(_categories);
-
         public ComponentName Component => ComponentType == null ? null : new ComponentName(Android.App.DeviceHost.Package.Name, ComponentType.FullName);
 
         internal Type ComponentType { get; set; }
@@ -80,12 +73,6 @@ namespace Android.Content
             return this;
         }
 
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
-
         public Intent AddCategory(string category)
         {
             _categories.Add(category);
@@ -98,42 +85,15 @@ namespace Android.Content
             return this;
         }
 
-        public Intent PutExtra(string name, int value)
-        {
-            Bundle.PutInt(name, value);
-            return this;
-        }
-
-        public Intent PutExtra(string name, bool value)
-        {
-            Bundle.PutBoolean(name, value);
-            return this;
-        }
-
         public Intent PutExtras(Bundle extras)
         {
             Bundle.PutAll(extras);
             return this;
         }
 
-        public bool HasExtra(string name)
-        {
-            return _extras?.ContainsKey(name) ?? false;
-        }
-
         public string GetStringExtra(string name)
         {
             return _extras?.GetString(name);
-        }
-
-        public int GetIntExtra(string name, int defaultValue)
-        {
-            return _extras?.GetInt(name, defaultValue) ?? defaultValue;
-        }
-
-        public bool GetBooleanExtra(string name, bool defaultValue)
-        {
-            return _extras?.GetBoolean(name, defaultValue) ?? defaultValue;
         }
 
         Bundle Bundle => _extras ?? (_extras = new Bundle());

@@ -14,40 +14,18 @@ namespace Android.Content
     {
         IDictionary<string, object> All { get; }
 
-        bool Contains(string key);
-
         ISharedPreferencesEditor Edit();
-
-        bool GetBoolean(string key, bool defValue);
-
-        float GetFloat(string key, float defValue);
-
-        int GetInt(string key, int defValue);
-
-        long GetLong(string key, long defValue);
 
         string GetString(string key, string defValue);
     }
 
     public interface ISharedPreferencesEditor
     {
-        ISharedPreferencesEditor PutBoolean(string key, bool value);
-
-        ISharedPreferencesEditor PutFloat(string key, float value);
-
-        ISharedPreferencesEditor PutInt(string key, int value);
-
-        ISharedPreferencesEditor PutLong(string key, long value);
-
         ISharedPreferencesEditor PutString(string key, string value);
 
         ISharedPreferencesEditor Remove(string key);
 
-        ISharedPreferencesEditor Clear();
-
         bool Commit();
-
-        void Apply();
     }
 
     /// <summary>
@@ -95,37 +73,9 @@ namespace Android.Content
             }
         }
 
-        public bool Contains(string key)
-        {
-            lock (this)
-            {
-                return Values.ContainsKey(key);
-            }
-        }
-
         public ISharedPreferencesEditor Edit()
         {
             return new Editor(this);
-        }
-
-        public bool GetBoolean(string key, bool defValue)
-        {
-            return Get(key, defValue);
-        }
-
-        public float GetFloat(string key, float defValue)
-        {
-            return Get(key, defValue);
-        }
-
-        public int GetInt(string key, int defValue)
-        {
-            return Get(key, defValue);
-        }
-
-        public long GetLong(string key, long defValue)
-        {
-            return Get(key, defValue);
         }
 
         public string GetString(string key, string defValue)
@@ -265,26 +215,6 @@ namespace Android.Content
                 _owner = owner;
             }
 
-            public ISharedPreferencesEditor PutBoolean(string key, bool value)
-            {
-                return Put(key, value);
-            }
-
-            public ISharedPreferencesEditor PutFloat(string key, float value)
-            {
-                return Put(key, value);
-            }
-
-            public ISharedPreferencesEditor PutInt(string key, int value)
-            {
-                return Put(key, value);
-            }
-
-            public ISharedPreferencesEditor PutLong(string key, long value)
-            {
-                return Put(key, value);
-            }
-
             /// <summary>
             /// Putting null removes the key, as on Android.
             /// </summary>
@@ -309,16 +239,6 @@ namespace Android.Content
                 return this;
             }
 
-            public ISharedPreferencesEditor Clear()
-            {
-                lock (this)
-                {
-                    _clear = true;
-                }
-
-                return this;
-            }
-
             public bool Commit()
             {
                 lock (this)
@@ -330,11 +250,6 @@ namespace Android.Content
                 }
 
                 return true;
-            }
-
-            public void Apply()
-            {
-                Commit();
             }
 
             ISharedPreferencesEditor Put(string key, object value)

@@ -19,11 +19,6 @@ namespace Android.Graphics
 
         public byte B { get; }
 
-        public int ToArgb()
-        {
-            return (A << 24) | (R << 16) | (G << 8) | B;
-        }
-
         public override string ToString()
         {
             return $"#{A:X2}{R:X2}{G:X2}{B:X2}";

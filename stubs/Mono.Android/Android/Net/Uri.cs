@@ -15,15 +15,6 @@ namespace Android.Net
             return new Uri(uriString);
         }
 
-        public string Scheme
-        {
-            get
-            {
-                var colon = _text.IndexOf(':');
-                return colon > 0 ? _text.Substring(0, colon) : null;
-            }
-        }
-
         public override string ToString()
         {
             return _text;

@@ -17,28 +17,6 @@ namespace Android.OS
             _values = b == null ? new Dictionary<string, object>() : new Dictionary<string, object>(b._values);
         }
 
-        public bool IsEmpty => _values.Count == 0;
-
-        public int Size()
-        {
-            return _values.Count;
-        }
-
-        public ICollection<string> KeySet()
-        {
-            return new List<string>(_values.Keys);
-        }
-
-        public bool ContainsKey(string key)
-        {
-            return _values.ContainsKey(key);
-        }
-
-        public void Remove(string key)
-        {
-            _values.Remove(key);
-        }
-
         public void PutAll(Bundle bundle)
         {
             foreach (var pair in bundle._values)
@@ -52,52 +30,12 @@ namespace Android.OS
             _values[key] = value;
         }
 
-        public void PutInt(string key, int value)
-        {
-            _values[key] = value;
-        }
-
-        public void PutBoolean(string key, bool value)
-        {
-            _values[key] = value;
-        }
-
         /// <summary>
         /// Null when the key is absent or holds no string.
         /// </summary>
         public string GetString(string key)
         {
             return _values.TryGetValue(key, out var value) ? value as string : null;
-        }
-
-        public string GetString(string key, string defaultValue)
-        {
-            return GetString(key) ?? defaultValue;
-        }
-
-        public int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
-        public int GetInt(string key, int defaultValue)
-        {
-            return _values.TryGetValue(key, out var value) && value is int i ? i : defaultValue;
-        }
-
-        public bool GetBoolean(string key)
-        {
-            return GetBoolean(key, false);
-        }
-
-        public bool GetBoolean(string key, bool defaultValue)
-        {
-            return _values.TryGetValue(key, out var value) && value is bool b ? b : defaultValue;
-        }
-
-        internal object Get(string key)
-        {
-            return _values.TryGetValue(key, out var value) ? value : null;
         }
 
         public override string ToString()

@@ -3,20 +3,11 @@ using System;
 
 namespace Android.OS
 {
-    public interface IBinder
-    {
-    }
-
     /// <summary>
     /// Handlers post to the main thread, which here is whichever thread runs the code.
     /// </summary>
     public class Handler : Java.Lang.Object
     {
-        public bool Post(Action action)
-        {
-            action?.Invoke();
-            return true;
-        }
     }
 
     public sealed class CancellationSignal : Java.Lang.Object
@@ -74,8 +65,6 @@ namespace Android.OS
         PowerManager()
         {
         }
-
-        public bool IsInteractive => Android.App.DeviceHost.IsInForeground;
 
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag)
         {

@@ -12,7 +12,6 @@ namespace Android.Runtime
         DoNotTransfer = 0,
         TransferLocalRef = 1,
         TransferGlobalRef = 2,
-        DoNotRegister = 16,
     }
 
     /// <summary>
@@ -112,6 +111,5 @@ namespace Android.Runtime
 
     public interface IJavaObject : IDisposable
     {
-        IntPtr Handle { get; }
     }
 }

@@ -6,8 +6,6 @@ namespace Android.Text
     [Flags]
     public enum InputTypes
     {
-        ClassText = 1,
-        ClassNumber = 2,
         TextFlagNoSuggestions = 0x80000,
     }
 }

@@ -10,7 +10,6 @@ namespace Android.Views
     [Flags]
     public enum WindowManagerFlags
     {
-        KeepScreenOn = 0x80,
         Secure = 0x2000,
     }
 
@@ -18,20 +17,13 @@ namespace Android.Views
     public enum GravityFlags
     {
         NoGravity = 0,
-        CenterHorizontal = 1,
         CenterVertical = 16,
-        Center = 17,
     }
 
     public enum TextAlignment
     {
         Inherit = 0,
-        Gravity = 1,
-        TextStart = 2,
-        TextEnd = 3,
         Center = 4,
-        ViewStart = 5,
-        ViewEnd = 6,
     }
 
     public class View : Java.Lang.Object
@@ -42,8 +34,6 @@ namespace Android.Views
         }
 
         public Context Context { get; }
-
-        public int Id { get; set; }
 
         public string ContentDescription { get; set; }
 
@@ -59,32 +49,6 @@ namespace Android.Views
         public void SetBackground(Drawable background)
         {
             Background = background;
-        }
-
-        /// <summary>
-        /// This view, or the first view under it, with the id.
-        /// </summary>
-        public T FindViewById<T>(int id)
-            where T : View
-        {
-            if (Id == id && this is T self)
-            {
-                return self;
-            }
-
-            if (this is ViewGroup group)
-            {
-                for (var i = 0; i < group.ChildCount; i++)
-                {
-                    var found = group.GetChildAt(i).FindViewById<T>(id);
-                    if (found != null)
-                    {
-                        return found;
-                    }
-                }
-            }
-
-            return null;
         }
     }
 
@@ -102,16 +66,6 @@ namespace Android.Views
         public View GetChildAt(int index)
         {
             return index >= 0 && index < _children.Count ? _children[index] : null;
-        }
-
-        public virtual void AddView(View child)
-        {
-            _children.Add(child);
-        }
-
-        public virtual void RemoveView(View view)
-        {
-            _children.Remove(view);
         }
     }
 
@@ -133,11 +87,6 @@ namespace Android.Views
         {
             Flags = (Flags & ~mask) | (flags & mask);
         }
-
-        public void AddFlags(WindowManagerFlags flags)
-        {
-            Flags |= flags;
-        }
     }
 
     /// <summary>
@@ -156,18 +105,6 @@ namespace Android.Views
         {
             return new LayoutInflater(context);
         }
-
-        public View Inflate(int resource, ViewGroup root, bool attachToRoot)
-        {
-            var view = new Android.Widget.FrameLayout(Context);
-            if (root != null && attachToRoot)
-            {
-                root.AddView(view);
-                return root;
-            }
-
-            return view;
-        }
     }
 }
 
@@ -176,7 +113,6 @@ namespace Android.Views.InputMethods
     public enum ImeAction
     {
         ImeNull = 0,
-        None = 1,
         Go = 2,
         Search = 3,
         Send = 4,

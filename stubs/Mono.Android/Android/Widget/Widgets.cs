@@ -47,24 +47,8 @@ namespace Android.Widget
             AllCaps = allCaps;
         }
 
-        /// <summary>
-        /// The keyboard's action key was pressed.
-        /// </summary>
-        public void OnEditorAction(ImeAction actionCode)
-        {
-            EditorAction?.Invoke(this, new EditorActionEventArgs(actionCode));
-        }
-
         public class EditorActionEventArgs : EventArgs
         {
-            public EditorActionEventArgs(ImeAction actionId)
-            {
-                ActionId = actionId;
-            }
-
-            public ImeAction ActionId { get; }
-
-            public bool Handled { get; set; }
         }
     }
 

@@ -36,11 +36,6 @@ namespace Java.Security
             return AndroidKeyStoreFile.Find(alias) != null;
         }
 
-        public bool ContainsAlias(string alias)
-        {
-            return IsKeyEntry(alias);
-        }
-
         /// <summary>
         /// The key under the alias, or null when there is none.
         /// </summary>

@@ -3,10 +3,6 @@ namespace Java.Security
 {
     public interface IKey
     {
-        string Algorithm { get; }
-
-        string Format { get; }
-
         byte[] GetEncoded();
     }
 

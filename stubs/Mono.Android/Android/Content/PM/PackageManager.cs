@@ -24,7 +24,6 @@ namespace Android.Content.PM
 
     public enum ScreenOrientation
     {
-        Unspecified = -1,
         Landscape = 0,
         Portrait = 1,
     }
@@ -32,7 +31,6 @@ namespace Android.Content.PM
     public enum LaunchMode
     {
         Multiple = 0,
-        SingleTop = 1,
         SingleTask = 2,
         SingleInstance = 3,
     }

@@ -133,7 +133,5 @@ namespace Android.Util
         public int HeightPixels => 2400;
 
         public float Density => 2.625f;
-
-        public int DensityDpi => 420;
     }
 }

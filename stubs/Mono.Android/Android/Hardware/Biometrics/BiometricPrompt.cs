@@ -140,12 +140,6 @@ namespace Android.Hardware.Biometrics
                 return this;
             }
 
-            public Builder SetDescription(string description)
-            {
-                Description = description;
-                return this;
-            }
-
             public Builder SetNegativeButton(string text, IExecutor executor, IDialogInterfaceOnClickListener listener)
             {
                 NegativeText = text;

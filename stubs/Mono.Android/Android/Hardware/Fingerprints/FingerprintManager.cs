@@ -8,9 +8,5 @@ namespace Android.Hardware.Fingerprints
         FingerprintManager()
         {
         }
-
-        public bool IsHardwareDetected => true;
-
-        public bool HasEnrolledFingerprints => Android.App.DeviceHost.FingerprintEnrolled;
     }
 }

@@ -18,17 +18,13 @@ namespace Android.Security.Keystore
     {
         Encrypt = 1,
         Decrypt = 2,
-        Sign = 4,
-        Verify = 8,
     }
 
     public static class KeyProperties
     {
         public const string KeyAlgorithmAes = "AES";
         public const string BlockModeCbc = "CBC";
-        public const string BlockModeGcm = "GCM";
         public const string EncryptionPaddingPkcs7 = "PKCS7Padding";
-        public const string EncryptionPaddingNone = "NoPadding";
     }
 
     /// <summary>
@@ -116,10 +112,6 @@ namespace Android.Security.Keystore
         public string[] Paddings;
         public bool UserAuthentication;
         public bool MadeWithFingerprints;
-
-        public string Algorithm => KeyProperties.KeyAlgorithmAes;
-
-        public string Format => null;
 
         public byte[] GetEncoded()
         {

@@ -39,7 +39,7 @@ namespace Xamarin.Forms.Platform.Android
     }
 
     /// <summary>
-    /// A renderer bound to one element by SetElement; its native control is made when the element arrives.
+    /// A renderer for one element; its native control is made when the element arrives.
     /// </summary>
     public abstract class VisualElementRenderer<TElement> : AViewGroup, IRegisterable
         where TElement : VisualElement
@@ -51,28 +51,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public TElement Element { get; private set; }
 
-        public void SetElement(VisualElement element)
-        {
-            var old = Element;
-            if (old != null)
-            {
-                old.PropertyChanged -= OnElementPropertyChanged;
-            }
-
-            Element = (TElement)element;
-            if (Element != null)
-            {
-                Element.PropertyChanged += OnElementPropertyChanged;
-            }
-
-            OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
-        }
-
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
-        {
-        }
-
-        protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
         }
     }
@@ -135,13 +114,6 @@ namespace Xamarin.Forms.Platform.Android
     /// </summary>
     public class CellRenderer : IRegisterable
     {
-        public AView GetCell(Cell item, AView convertView, AViewGroup parent, AContext context)
-        {
-            var view = GetCellCore(item, convertView, parent, context);
-            item.PropertyChanged += OnCellPropertyChanged;
-            return view;
-        }
-
         protected virtual AView GetCellCore(Cell item, AView convertView, AViewGroup parent, AContext context)
         {
             return convertView ?? new global::Android.Widget.FrameLayout(context);
