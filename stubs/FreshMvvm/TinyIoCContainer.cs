@@ -65,11 +65,6 @@ namespace TinyIoC
                 return Build(resolveType);
             }
 
-            if (registration.IsInstance)
-            {
-                return registration.Instance;
-            }
-
             if (!registration.IsSingleton)
             {
                 return Build(registration.Implementation);
@@ -193,7 +188,6 @@ namespace TinyIoC
             }
 
             public Type Implementation { get; }
-            public bool IsInstance { get; set; }
             public bool IsSingleton { get; set; }
             public object Instance { get; set; }
         }
@@ -215,17 +209,8 @@ namespace TinyIoC
             /// </summary>
             public RegisterOptions AsSingleton()
             {
-                CheckNotInstance();
                 _registration.IsSingleton = true;
                 return this;
-            }
-
-            private void CheckNotInstance()
-            {
-                if (_registration.IsInstance)
-                {
-                    throw new InvalidOperationException("An instance registration always gives its instance; its lifetime cannot be changed.");
-                }
             }
         }
     }

@@ -545,18 +545,6 @@ namespace Android.App
             });
         }
 
-        internal static void SendBroadcast(Intent intent)
-        {
-            var types = intent.ComponentType != null
-                ? new[] { intent.ComponentType }
-                : AppTypes().Where(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action))).ToArray();
-            var copy = new Intent(intent);
-            foreach (var type in types.Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t)))
-            {
-                Post(() => Create<BroadcastReceiver>(type).OnReceive(ApplicationContext, copy));
-            }
-        }
-
         internal static string AndroidId
         {
             get

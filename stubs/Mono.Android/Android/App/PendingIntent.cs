@@ -72,18 +72,14 @@ namespace Android.App
             }
 
             var intent = new Intent(Intent);
-            switch (_kind)
+            if (_kind == Kind.Activity)
             {
-                case Kind.Activity:
-                    intent.AddFlags(ActivityFlags.NewTask);
-                    DeviceHost.StartActivity(intent, null, -1);
-                    break;
-                case Kind.Service:
-                    DeviceHost.StartService(intent);
-                    break;
-                default:
-                    DeviceHost.SendBroadcast(intent);
-                    break;
+                intent.AddFlags(ActivityFlags.NewTask);
+                DeviceHost.StartActivity(intent, null, -1);
+            }
+            else
+            {
+                DeviceHost.StartService(intent);
             }
         }
 

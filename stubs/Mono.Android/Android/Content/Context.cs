@@ -146,9 +146,4 @@ namespace Android.Content
             return $"ComponentInfo{{{PackageName}/{ClassName}}}";
         }
     }
-
-    public abstract class BroadcastReceiver : Java.Lang.Object
-    {
-        public abstract void OnReceive(Context context, Intent intent);
-    }
 }
