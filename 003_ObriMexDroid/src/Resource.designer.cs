@@ -9,13 +9,13 @@ namespace ObriMex.Droid {
         }
 
         public partial class Drawable {
-            // aapt resource value: 0x7F020000
+            // resource value: 0x7F020000
             public const int cardview = 2130837504;
-            // aapt resource value: 0x7F020001
+            // resource value: 0x7F020001
             public const int icon = 2130837505;
-            // aapt resource value: 0x7F020002
+            // resource value: 0x7F020002
             public const int normal = 2130837506;
-            // aapt resource value: 0x7F020003
+            // resource value: 0x7F020003
             public const int notification_icon = 2130837507;
 
             private Drawable() {
@@ -23,7 +23,7 @@ namespace ObriMex.Droid {
         }
 
         public partial class Mipmap {
-            // aapt resource value: 0x7F030000
+            // resource value: 0x7F030000
             public const int notification_icon = 2130903040;
 
             private Mipmap() {
@@ -31,9 +31,9 @@ namespace ObriMex.Droid {
         }
 
         public partial class Layout {
-            // aapt resource value: 0x7F040000
+            // resource value: 0x7F040000
             public const int Tabbar = 2130968576;
-            // aapt resource value: 0x7F040001
+            // resource value: 0x7F040001
             public const int Toolbar = 2130968577;
 
             private Layout() {
@@ -41,7 +41,7 @@ namespace ObriMex.Droid {
         }
 
         public partial class String {
-            // aapt resource value: 0x7F050000
+            // resource value: 0x7F050000
             public const int abc_action_menu_overflow_description = 2131034112;
 
             private String() {
@@ -49,9 +49,9 @@ namespace ObriMex.Droid {
         }
 
         public partial class Style {
-            // aapt resource value: 0x7F060000
+            // resource value: 0x7F060000
             public const int MyTheme = 2131099648;
-            // aapt resource value: 0x7F060001
+            // resource value: 0x7F060001
             public const int MyTheme_Splash = 2131099649;
         }
     }
