@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Android.App;
 
 namespace Xamarin.Essentials
 {
@@ -93,7 +92,6 @@ namespace Xamarin.Essentials
         public static Task ComposeAsync(EmailMessage message)
         {
             Open = new ComposedEmail(message ?? new EmailMessage());
-            DeviceHost.RaiseChanged();
             return Task.CompletedTask;
         }
 
@@ -102,7 +100,6 @@ namespace Xamarin.Essentials
             if (Open == email)
             {
                 Open = null;
-                DeviceHost.RaiseChanged();
             }
         }
     }

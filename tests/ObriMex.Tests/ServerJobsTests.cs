@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Text;
 using SecEnrolServer;
 using Xunit;
@@ -22,8 +21,7 @@ namespace ObriMex.Tests
             _server.Branding["logo.png"] = new byte[] { 0x89, 0x50, 0x4e, 0x47 };
             using (var host = Jobs.ScanToken(_server.CreateUser("alice", "AP")))
             {
-                var screen = host.WaitFor("1. Acme alice  alice  ");
-                File.WriteAllText("/tmp/scan.txt", host.All());
+                host.WaitFor("1. Acme alice  alice  ");
                 Assert.NotNull(_server.Users["alice"].Seed);
                 Assert.False(string.IsNullOrEmpty(_server.Users["alice"].PushToken));
                 Assert.Contains("(image from the organisation's branding)", host.Since());
@@ -43,7 +41,6 @@ namespace ObriMex.Tests
 
                 host.Send("tap 1 Check Approval");
                 host.WaitFor("All tokens are up to date.");
-                File.WriteAllText("/tmp/push.txt", host.All());
             }
         }
     
@@ -93,7 +90,7 @@ namespace ObriMex.Tests
                 host.Send("tap 1 Unlock");
                 host.WaitFor("Device credential");
                 host.Send("1234");
-                var row = host.WaitFor("1. Acme gina  gina  ");
+                host.WaitFor("1. Acme gina  gina  ");
                 Assert.Matches(@"1\. Acme gina  gina  \d{6}", host.Since());
             }
         }

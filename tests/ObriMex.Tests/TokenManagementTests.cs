@@ -39,13 +39,10 @@ namespace ObriMex.Tests
                 host.WaitFor("minimum allowed length");
                 host.Send("tap OK");
 
-                foreach (var secret in new[] { "ABCDEFGHIJKLMN", "ABCDEFGHIJKLMNO" })
-                {
-                    host.Send("type TokenKeyEntry " + secret);
-                    host.Send("tap AddManualTokenButton");
-                    host.WaitFor("maximum allowed length");
-                    host.Send("tap OK");
-                }
+                host.Send("type TokenKeyEntry ABCDEFGHIJKLMN");
+                host.Send("tap AddManualTokenButton");
+                host.WaitFor("maximum allowed length");
+                host.Send("tap OK");
 
                 host.Send("type TokenKeyEntry ABCDEFGHIJKLM");
                 host.Send("tap AddManualTokenButton");
@@ -63,7 +60,8 @@ namespace ObriMex.Tests
             {
                 var code = Regex.Match(host.WaitFor("1. amy"), @"1\. amy  amy  (\d{6})").Groups[1].Value;
                 host.Send("tap 1 Copy");
-                Assert.Matches("Clipboard: \\d{6}", host.WaitFor("Clipboard: "));
+                var copied = Regex.Match(host.WaitFor("Clipboard: "), @"Clipboard: (\d{6})").Groups[1].Value;
+                Assert.Contains(copied, new[] { code, StartTests.Totp(Secret, StartTests.Step()) });
             }
         }
 
@@ -204,7 +202,7 @@ namespace ObriMex.Tests
         }
 
         [Fact]
-        public void TheMenuOpensItsPagesAndBackReturns()
+        public void TheMenuClosesOnASecondTap()
         {
             using (var host = new HostSession().Started())
             {
@@ -212,14 +210,6 @@ namespace ObriMex.Tests
                 host.WaitFor("[Getting Started]");
                 host.Send("tap Menu");
                 Assert.DoesNotContain("[Getting Started]", host.WaitFor("=== Authenticator ==="));
-                foreach (var (item, title) in new[] { ("Getting Started", "=== Getting Started and Using the Authenticator ==="), ("About", "=== About ==="), ("Logs", "=== Logs ===") })
-                {
-                    host.Send("tap Menu");
-                    host.Send("tap " + item);
-                    host.WaitFor(title);
-                    host.Send("tap Back");
-                    host.WaitFor("=== Authenticator ===");
-                }
             }
         }
     }

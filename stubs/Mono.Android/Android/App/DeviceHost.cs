@@ -99,12 +99,6 @@ namespace Android.App
 
         public static double Longitude { get; set; } = -0.1246;
 
-        /// <summary>
-        /// Raised (on any thread) when an open item appears or goes, a notification is posted or
-        /// removed, or activities change.
-        /// </summary>
-        public static event EventHandler Changed;
-
         // ---- The app ----
 
         public static Activity CurrentActivity
@@ -168,7 +162,6 @@ namespace Android.App
                 }
             }
 
-            RaiseChanged();
             return _application;
         }
 
@@ -257,7 +250,6 @@ namespace Android.App
             service.OnCreate();
             service.OnMessageReceived(new RemoteMessage(new Dictionary<string, string>(data)));
             service.OnDestroy();
-            RaiseChanged();
         }
 
         /// <summary>
@@ -382,32 +374,19 @@ namespace Android.App
             }
         }
 
-        internal static void RaiseChanged()
-        {
-            Changed?.Invoke(null, EventArgs.Empty);
-        }
-
         internal static void AddItem(OpenItem item)
         {
             lock (Items)
             {
                 Items.Add(item);
             }
-
-            RaiseChanged();
         }
 
         internal static void RemoveItem(OpenItem item)
         {
-            bool removed;
             lock (Items)
             {
-                removed = Items.Remove(item);
-            }
-
-            if (removed)
-            {
-                RaiseChanged();
+                Items.Remove(item);
             }
         }
 
@@ -582,7 +561,6 @@ namespace Android.App
                 return;
             }
 
-            var ran = false;
             lock (PumpGate)
             {
                 _pumping = true;
@@ -601,7 +579,6 @@ namespace Android.App
 
                         if (operation != null)
                         {
-                            ran = true;
                             operation();
                             continue;
                         }
@@ -610,19 +587,12 @@ namespace Android.App
                         {
                             break;
                         }
-
-                        ran = true;
                     }
                 }
                 finally
                 {
                     _pumping = false;
                 }
-            }
-
-            if (ran)
-            {
-                RaiseChanged();
             }
         }
 

@@ -181,21 +181,13 @@ namespace Android.App
                 notification.Id = id;
                 _posted.Add(notification);
             }
-
-            DeviceHost.RaiseChanged();
         }
 
         public void Cancel(int id)
         {
-            bool removed;
             lock (this)
             {
-                removed = _posted.RemoveAll(n => n.Id == id) > 0;
-            }
-
-            if (removed)
-            {
-                DeviceHost.RaiseChanged();
+                _posted.RemoveAll(n => n.Id == id);
             }
         }
 
@@ -205,8 +197,6 @@ namespace Android.App
             {
                 _posted.Remove(notification);
             }
-
-            DeviceHost.RaiseChanged();
         }
     }
 }
