@@ -168,8 +168,9 @@ namespace ObriMex.Droid
             // Check if originated from notification
             var lorvilin_result = Intent?.Extras?.GetString("lorvilin");
             // Notification extras are read after LoadApplication so App statics and handlers
-            // exist.
-            var tokenPayload = App.TokenPayLoad;
+            // exist. The notification's own payload comes first; a later push may have changed
+            // the App statics.
+            var tokenPayload = lorvilin_result ?? App.TokenPayLoad;
 
             var actionIntent = Intent?.Extras?.GetString("action");
             var message = Intent?.Extras?.GetString("message");
@@ -199,7 +200,7 @@ namespace ObriMex.Droid
                 App.IsLodingthroughNotifcation = true;
                 // A blank passwordreset extra counts as false rather than being parsed.
                 var isPasswordResetMessage = !string.IsNullOrWhiteSpace(resetPasswordMessage) && System.Convert.ToBoolean(resetPasswordMessage);
-                App.HandleNotificationOnForeground(tokenPayload, App.MessageText, isPasswordResetMessage, isBioAuthRequired ?? false, App.IsLocationReuired);
+                App.HandleNotificationOnForeground(tokenPayload, message ?? App.MessageText, isPasswordResetMessage, isBioAuthRequired ?? false, App.IsLocationReuired);
             }
 
             // "accept" and "deny" come from notification action buttons and act on the token

@@ -26,7 +26,7 @@ namespace ObriMex.Droid
                 notificationManager.Cancel(0);
 
                 var intent = this.Intent;
-                var action = intent.Extras.GetString("action");
+                var action = intent?.Extras?.GetString("action");
                 var msg = this.Intent?.Extras?.GetString("lorvilin");
 
                 // A tap on the notification body has no action extra and is treated as "default".

@@ -93,6 +93,36 @@ namespace ObriMex.Tests
         }
 
         [Fact]
+        public void ANotificationAnswersItsOwnRequestWhateverArrivesAfterIt()
+        {
+            using (var host = Jobs.ScanToken(_server.CreateUser("kim", "AP")))
+            {
+                host.WaitFor("1. Acme kim");
+                Jobs.ScanToken(_server.CreateUser("lee", "AP"), host);
+                host.WaitFor("2. Acme lee");
+                host.Send("sleep");
+                host.Send(PushLine(_server.OpenLogin("kim", "Sign in to files")));
+                host.WaitFor("Actions: Deny | Allow");
+                host.Send("push lorvilin=AAAAAAAAAA text=\"Not yours\"");
+                host.Send("notification deny");
+                Jobs.Eventually(() => _server.Logins[0].Status == "denied", "the notification's own request denied");
+
+                host.Send(PushLine(_server.OpenLogin("kim", "Sign in to wiki")));
+                host.WaitFor("Sign in to wiki");
+                host.Send(PushLine(_server.OpenLogin("lee", "Sign in to chat")));
+                host.WaitFor("Sign in to chat");
+                host.Send("notification deny");
+                Jobs.Eventually(() => _server.Logins[2].Status == "denied", "the newest notification's request denied");
+                Assert.Equal("pending", _server.Logins[1].Status);
+
+                host.Send(PushLine(_server.OpenLogin("lee", "Sign in to mail")));
+                host.WaitFor("Sign in to mail");
+                host.Send("notification open");
+                host.WaitFor("Sign in to mail : Acme lee");
+            }
+        }
+
+        [Fact]
         public void APushThatRequiresAuthenticationOrLocationAsksForThemFirst()
         {
             using (var host = Jobs.ScanToken(_server.CreateUser("erin", "AP")))

@@ -75,7 +75,8 @@ namespace ObriMex.Tests
         public void UnlockingChecksTheOrganisationsSafeLocations()
         {
             _server.SafeLocations.Add(new ObriMex.Models.SafeLocationModel { Latitude = 51.5, Longitude = -0.12, Radius = 5, IsActive = true });
-            using (var host = Jobs.ScanToken(_server.CreateUser("gina", "AU")))
+            // The organisation's address here has no path.
+            using (var host = Jobs.ScanToken(_server.CreateUser("gina", "AU").Replace("%2Facme", "")))
             {
                 host.WaitFor("[Unlock]");
                 host.Send("fingerprint off");

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using SecEnrolServer;
@@ -161,6 +162,12 @@ namespace ObriMex.Tests
                 host.WaitFor("1. dan  dan  ••••••");
 
                 host.Send("fingerprint on");
+                host.Send("tap 1 Unlock");
+                host.WaitFor("Biometric prompt");
+                var analytics = Path.Combine(host.DataDirectory, "appcenter.log");
+                var failures = Regex.Matches(File.ReadAllText(analytics), "UnlockTokenFailed").Count;
+                host.Send("back");
+                Jobs.Eventually(() => Regex.Matches(File.ReadAllText(analytics), "UnlockTokenFailed").Count > failures, "a dismissed prompt fails the unlock");
                 host.Send("tap 1 Unlock");
                 host.WaitFor("Biometric prompt");
                 host.Send("touch");

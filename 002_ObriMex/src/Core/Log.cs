@@ -28,17 +28,20 @@ namespace ObriMex.Core
         {
             get
             {
-                if (CycleOfLogsForError != null && CycleOfLogsForError.Any())
+                lock (LockOb)
                 {
-                    var sb = new StringBuilder();
-                    foreach (var s in CycleOfLogsForError)
+                    if (CycleOfLogsForError != null && CycleOfLogsForError.Any())
                     {
-                        sb.AppendLine($"{s.LogLevel} {s.LogText}");
+                        var sb = new StringBuilder();
+                        foreach (var s in CycleOfLogsForError)
+                        {
+                            sb.AppendLine($"{s.LogLevel} {s.LogText}");
+                        }
+                        return sb.ToString();
                     }
-                    return sb.ToString();
-                }
 
-                return "";
+                    return "";
+                }
             }
         }
 
@@ -82,8 +85,10 @@ namespace ObriMex.Core
         /// <param name="newLevel">The minimum level to log</param> 
         public static void SetLogLevelForHandlersOfType<T>(LogLevel newLevel) where T : ILogHandler
         {
-            // Takes no lock, unlike AddHandler and RemoveHandler.
-            logHandlers.OfType<T>().Cast<ILogHandler>().ToList().ForEach(i => i.MinimumLogLevel = newLevel);
+            lock (LockOb)
+            {
+                logHandlers.OfType<T>().Cast<ILogHandler>().ToList().ForEach(i => i.MinimumLogLevel = newLevel);
+            }
         }
 
         public static void AddMetatag(string name, string value)
@@ -111,7 +116,10 @@ namespace ObriMex.Core
 
         public static void ClearHistory()
         {
-            CycleOfLogsForError.Clear();
+            lock (LockOb)
+            {
+                CycleOfLogsForError.Clear();
+            }
         }
 
 

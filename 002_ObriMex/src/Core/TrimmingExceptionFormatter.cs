@@ -28,9 +28,8 @@ namespace ObriMex.Core
                     // kept.
                     if (i == 0 || i == 1)
                     {
-                        // Lines are split on '\n' and appended without separators, so kept lines
-                        // run together.
-                        sb.Append(TrimCruft(line));
+                        // Each kept line ends with a line break of its own.
+                        sb.AppendLine(TrimCruft(line));
                         i++;
                     }
                     else
@@ -38,7 +37,7 @@ namespace ObriMex.Core
                         // Later stack lines are kept only when they contain "TalveLio".
                         if (line.Contains("TalveLio"))
                         {
-                            sb.Append(TrimCruft(line));
+                            sb.AppendLine(TrimCruft(line));
                         }
                         i++;
                     }

@@ -6,9 +6,8 @@ namespace ObriMex.CustomRenderers
     {
         public Color SelectedBackgroundColor
         {
-            // The getter always reads the app-wide "BackgroundColor" resource, so a value set here
-            // is stored but never read back.
-            get { return (Color)Application.Current.Resources["BackgroundColor"]; }
+            // A cell without its own colour reads the app-wide "BackgroundColor" resource.
+            get { return IsSet(SelectedBackgroundColorProperty) ? (Color)GetValue(SelectedBackgroundColorProperty) : (Color)Application.Current.Resources["BackgroundColor"]; }
             set { SetValue(SelectedBackgroundColorProperty, value); }
         }
         /// <summary>

@@ -56,7 +56,7 @@ namespace ObriMex.Models
             try
             {
                 // If the handshake fails, the socket is closed and nothing is sent.
-                sslStream.AuthenticateAsClient(host, certificates, SslProtocols.Tls, false);
+                sslStream.AuthenticateAsClient(host, certificates, SslProtocols.Tls12, true);
             }
             catch (AuthenticationException ex)
             {

@@ -138,6 +138,8 @@ namespace ObriMex.Models
                 OnPropertyChanged(nameof(ShowTokenView));
                 OnPropertyChanged(nameof(ShowTokenEditView));
                 OnPropertyChanged(nameof(ShowTokenLockedView));
+                OnPropertyChanged(nameof(ShowBioPinTokenView));
+                OnPropertyChanged(nameof(ShowBioPinTokenLockedView));
             }
         }
 
@@ -290,6 +292,7 @@ namespace ObriMex.Models
                 OnPropertyChanged(nameof(ShowTokenView));
                 OnPropertyChanged(nameof(ShowTokenEditView));
                 OnPropertyChanged(nameof(ShowTokenLockedView));
+                OnPropertyChanged(nameof(ShowBioPinTokenView));
                 OnPropertyChanged(nameof(ShowBioPinTokenLockedView));
             }
         }

@@ -125,7 +125,8 @@ namespace ObriMex.PageModels
             CancelMessageTokenSource = new CancellationTokenSource();
             return Task.Run<bool>(() =>
             {
-                ShowMessageOverlay(message, title, showLoader, positiveText, negativeText);
+                // The overlay's bound properties change on the UI thread; this one only waits.
+                Device.BeginInvokeOnMainThread(() => ShowMessageOverlay(message, title, showLoader, positiveText, negativeText));
                 while (!CancelMessageTokenSource.IsCancellationRequested) ;
                 return _overlayResponse;
             });

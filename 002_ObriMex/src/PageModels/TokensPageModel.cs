@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -239,8 +240,8 @@ namespace ObriMex.PageModels
 
                         if (position != null)
                         {
-                            var lat = $"{position.Latitude}";
-                            var longi = $"{position.Longitude}";
+                            var lat = position.Latitude.ToString(CultureInfo.InvariantCulture);
+                            var longi = position.Longitude.ToString(CultureInfo.InvariantCulture);
                             await _secureStorageService.SetValue("lat", lat);
                             await _secureStorageService.SetValue("long", longi);
                         }
@@ -1226,6 +1227,8 @@ namespace ObriMex.PageModels
                     catch (Exception ex)
                     {
                         UserDialogs.Instance.HideLoading();
+                        await ShowMessageOverlayAsync("Something went wrong.Please try again later.",
+                                                        TranslationService.Translate("AlertText"), TranslationService.Translate("OkText"));
                     }
                     finally
                     {
@@ -1316,7 +1319,7 @@ namespace ObriMex.PageModels
                                     await ShowMessageOverlayAsync("Something went wrong.Please try again later.",
                                                                     TranslationService.Translate("AlertText"),
                                                                     TranslationService.Translate("OkText"));
-
+                                    return;
                                 }
                                 if (ApiResponseBodyParser.TryParse(await resetResponse?.Content?.ReadAsStringAsync(), out var apiResponseBody))
                                 {
@@ -1748,7 +1751,8 @@ namespace ObriMex.PageModels
                 {
                     await Task.Delay(1_000);
 
-                    foreach (var token in TokenList)
+                    // A copy, so a token added or deleted meanwhile does not end the loop.
+                    foreach (var token in TokenList.ToList())
                     {
                         try
                         {

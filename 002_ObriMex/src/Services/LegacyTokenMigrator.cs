@@ -46,6 +46,7 @@ namespace ObriMex.Services
         /// </summary>
         public async Task<bool> Migrate()
         {
+            MigratedTokens.Clear();
             try
             {
                 // Get migration status from the db
@@ -76,10 +77,11 @@ namespace ObriMex.Services
                     await _migrationRepository.InsertData(migrationFlags);
                 }
 
-                // The legacy count is read again on every run and overwrites the stored value, so
-                // it follows whatever is still left in the legacy store.
+                // The legacy count is read again on every run; the stored value is what earlier runs
+                // migrated plus what is still left in the legacy store, so it stays above the
+                // migrated count while any legacy token remains.
                 var count = _legacyTokenService.GetLegacyTokenCount();
-                migrationFlags.LegacyTokenCount = count;
+                migrationFlags.LegacyTokenCount = migrationFlags.MigratedTokenCount + count;
 
                 // Each index is handled on its own; reading, parsing and migrating failures are
                 // reported separately and the loop goes on to the next index.

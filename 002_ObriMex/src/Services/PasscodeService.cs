@@ -35,7 +35,7 @@ namespace ObriMex.Services
                 counterBytes = counterBytes.Reverse().ToArray();
             }
 
-            var hmac = new HMACSHA1(seed);
+            using var hmac = new HMACSHA1(seed);
             var hash = hmac.ComputeHash(counterBytes);
 
             // The low nibble of the last byte picks a 4-byte window, with offset from 0 to 15, and

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Net.NetworkInformation;
@@ -39,7 +40,7 @@ namespace ObriMex.Services
         /// <summary>
         /// The QR text must be an absolute URI or the Uri constructor throws before the try block,
         /// so the exception reaches the caller. The base URL comes from its "secenrol" query
-        /// parameter; if that is absent Get returns null and GetEnrolURL throws on Length.
+        /// parameter; if that is absent the post goes to an empty URL, fails and gives null.
         /// </summary>
         public async Task<HttpResponseMessage> PostEnrolAsync(string qrCodeScanResult, string user, string checkCode, string hashedSeed)
         {
@@ -163,8 +164,8 @@ namespace ObriMex.Services
                 }
                 if (currentLocation != null)
                 {
-                    lat = $"{currentLocation.Latitude}";
-                    longi = $"{currentLocation.Longitude}";
+                    lat = currentLocation.Latitude.ToString(CultureInfo.InvariantCulture);
+                    longi = currentLocation.Longitude.ToString(CultureInfo.InvariantCulture);
 
                     // Caching each fix lets a later call without a location still report the most
                     // recent position.
@@ -287,8 +288,8 @@ namespace ObriMex.Services
 
                     if (currentLocation != null)
                     {
-                        lat = $"{currentLocation.Latitude}";
-                        longi = $"{currentLocation.Longitude}";
+                        lat = currentLocation.Latitude.ToString(CultureInfo.InvariantCulture);
+                        longi = currentLocation.Longitude.ToString(CultureInfo.InvariantCulture);
                         mockProvider = $"{currentLocation.IsFromMockProvider}";
 
                         await _secureStorageService.SetValue("lat", lat);
@@ -542,12 +543,12 @@ namespace ObriMex.Services
 
                 if (currentLocation != null)
                 {
-                    lat = $"{currentLocation.Latitude}";
-                    longi = $"{currentLocation.Longitude}";
+                    lat = currentLocation.Latitude.ToString(CultureInfo.InvariantCulture);
+                    longi = currentLocation.Longitude.ToString(CultureInfo.InvariantCulture);
                     mockProvider = $"{currentLocation.IsFromMockProvider}";
 
-                    await _secureStorageService.SetValue("lat", currentLocation.Latitude.ToString());
-                    await _secureStorageService.SetValue("long", currentLocation.Longitude.ToString());
+                    await _secureStorageService.SetValue("lat", lat);
+                    await _secureStorageService.SetValue("long", longi);
                 }
                 else
                 {
@@ -610,7 +611,7 @@ namespace ObriMex.Services
 
         private string GetEnrolURL(string enrolUrl)
         {
-            if (enrolUrl.Length == 0)
+            if (string.IsNullOrEmpty(enrolUrl))
             {
                 return string.Empty;
             }
@@ -651,12 +652,8 @@ namespace ObriMex.Services
             // The organisation code is taken as everything before the first dot of the host.
             string qr = domain.Split('.')[0];
 
-            string path = uri.AbsolutePath;
-
-            // Replace swaps every occurrence of the path text in the URL, not only the path
-            // itself; with a path of "/" every slash, including those after the scheme, is
-            // replaced.
-            a = a.Replace(path, "/ApiGateway/api/organization/SafeLocations/allByOrgCode/");
+            // The path, if any, gives way to the gateway's; scheme, host and port stay.
+            a = uri.GetLeftPart(UriPartial.Authority) + "/ApiGateway/api/organization/SafeLocations/allByOrgCode/";
             return a + qr;
         }
 

@@ -41,13 +41,13 @@ namespace ObriMex.Theming
 
             var list = result.ToList();
 
-            // Each repeated key loses only its last occurrence. "k=1\nk=2" keeps k=1, but a key
-            // seen three times still repeats and makes ToDictionary throw.
+            // Each repeated key loses its later occurrences, so "k=1\nk=2\nk=3" keeps k=1.
             foreach (var duplicateKey in grp)
             {
-                var last = list.LastOrDefault(s => s.Key.Equals(duplicateKey));
-
-                list.Remove(last);
+                while (list.Count(s => s.Key.Equals(duplicateKey)) > 1)
+                {
+                    list.RemoveAt(list.FindLastIndex(s => s.Key.Equals(duplicateKey)));
+                }
             }
 
             return list.ToDictionary(k => k.Key, v => v.Value);

@@ -83,7 +83,7 @@ namespace ObriMex.Theming
 
             SecondaryColor = "#FFFFFF";
             PrimaryColor = "#262C68";
-            TextColor = "#00000";
+            TextColor = "#000000";
 
             DefaultTheme = new ThemeStyleModel()
             {

@@ -19,8 +19,9 @@ namespace ObriMex.Droid.CustomRenderers
 
             if (Control != null)
             {
-                // The cast requires the cardview drawable to be a GradientDrawable.
-                Android.Graphics.Drawables.GradientDrawable gradientDrawable = (Android.Graphics.Drawables.GradientDrawable)ContextCompat.GetDrawable(Context, Resource.Drawable.cardview);
+                // The cast requires the cardview drawable to be a GradientDrawable. Mutate gives this
+                // button its own copy, so its colour does not reach other buttons.
+                Android.Graphics.Drawables.GradientDrawable gradientDrawable = (Android.Graphics.Drawables.GradientDrawable)ContextCompat.GetDrawable(Context, Resource.Drawable.cardview).Mutate();
                 // BackgroundColor is read only when the element is attached. Later changes to it
                 // are not applied.
                 gradientDrawable.SetColor(Element.BackgroundColor.ToAndroid());

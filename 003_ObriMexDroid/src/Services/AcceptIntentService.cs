@@ -11,7 +11,7 @@ namespace ObriMex.Droid.Services
     {
         public AcceptIntentService() : base("AcceptIntentService") { }
 
-        protected override async void OnHandleIntent(Intent intent)
+        protected override void OnHandleIntent(Intent intent)
         {
             var notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
             // The notification is dismissed before the accept runs, so it disappears even if
@@ -25,7 +25,8 @@ namespace ObriMex.Droid.Services
                 // accepts only "true" or "false" (case-insensitive) and throws otherwise, which
                 // the catch below logs.
                 bool locationRequired = !string.IsNullOrWhiteSpace(requiredLocation) ? Convert.ToBoolean(requiredLocation) : false;
-                await App.AcceptToken(App.TokenPayLoad, false, locationRequired);
+                // The accept is waited for, so the service does not stop before it is sent.
+                App.AcceptToken(token, false, locationRequired).GetAwaiter().GetResult();
                 // Analytics is recorded only after the accept call succeeds.
                 var analytics = FreshMvvm.FreshIOC.Container.Resolve<IAnalyticsService>();
                 analytics?.TrackEvent(AnalyticsEvents.RemotePushNotification_AcceptOnBackroundActionSelected, new Dictionary<string, string>() { { "IsInBackground", "true" }, { "IsAppRunning", Xamarin.Forms.Forms.IsInitialized.ToString() } });

@@ -221,12 +221,22 @@ namespace ObriMex.Droid.Services
         /// <summary>
         /// Android calls this for each unrecognized attempt while the prompt stays open, so
         /// onFailure can run several times during one prompt. Errors and cancellation arrive
-        /// through OnAuthenticationError, which isn't overridden here.
+        /// through OnAuthenticationError.
         /// </summary>
         public override void OnAuthenticationFailed()
         {
             _onFailure?.Invoke();
             base.OnAuthenticationFailed();
+        }
+
+        /// <summary>
+        /// The prompt has closed: dismissed by the user, locked out after too many attempts or
+        /// failed for good.
+        /// </summary>
+        public override void OnAuthenticationError(BiometricErrorCode errorCode, Java.Lang.ICharSequence errString)
+        {
+            _onFailure?.Invoke();
+            base.OnAuthenticationError(errorCode, errString);
         }
     }
 }

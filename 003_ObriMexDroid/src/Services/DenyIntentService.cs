@@ -11,7 +11,7 @@ namespace ObriMex.Droid.Services
     {
         public DenyIntentService() : base("DenyIntentService") { }
 
-        protected override async void OnHandleIntent(Intent intent)
+        protected override void OnHandleIntent(Intent intent)
         {
             var notificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
             // The notification is dismissed before the deny runs, so it disappears even if denying
@@ -20,9 +20,9 @@ namespace ObriMex.Droid.Services
             try
             {
                 var token = intent.Extras.GetString("lorvilin");
-                // Analytics follows only a successful deny. Errors are logged because an exception
-                // escaping async void would crash the process.
-                await App.DenyToken(App.TokenPayLoad);
+                // The deny is waited for, so the service does not stop before it is sent. Analytics
+                // follows only a successful deny.
+                App.DenyToken(token).GetAwaiter().GetResult();
                 var analytics = FreshMvvm.FreshIOC.Container.Resolve<IAnalyticsService>();
                 analytics?.TrackEvent(AnalyticsEvents.RemotePushNotification_DenyOnBackroundActionSelected, new Dictionary<string, string>() { { "IsInBackground", "true" }, { "IsAppRunning", Xamarin.Forms.Forms.IsInitialized.ToString() } });
             }

@@ -149,17 +149,18 @@ namespace ObriMex.Droid.Services
                 intent.PutExtra("requiredBioAuth", strIsBothPushAndBio);
                 PendingIntent pendingIntent;
                 // From API 31 a PendingIntent must declare mutability, so Immutable is used there.
-                // Older versions use OneShot instead.
+                // Older versions use OneShot instead. UpdateCurrent gives a PendingIntent left from
+                // an earlier push this push's extras.
                 if ((int)Android.OS.Build.VERSION.SdkInt >= 31) // Android 12 (S) API 31
                 {
                     intent.AddFlags(ActivityFlags.ClearTop);
-                    const PendingIntentFlags flag = PendingIntentFlags.Immutable;
+                    const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
                     pendingIntent = PendingIntent.GetActivity(this, 0, intent, flag);
                 }
                 else
                 {
                     intent.AddFlags(ActivityFlags.ClearTop);
-                    const PendingIntentFlags flag = PendingIntentFlags.OneShot;
+                    const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.OneShot;
                     pendingIntent = PendingIntent.GetActivity(this, 0, intent, flag);
                 }
 
@@ -180,14 +181,14 @@ namespace ObriMex.Droid.Services
                 PendingIntent acceptPendingIntent;
                 if ((int)Android.OS.Build.VERSION.SdkInt >= 31) // Android 12 (S) API 31
                 {
-                    const PendingIntentFlags flag = PendingIntentFlags.Immutable;
+                    const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
                     // Request code 0 is shared with the deny intent, but the target services
                     // differ, so the two PendingIntents stay distinct.
                     acceptPendingIntent = PendingIntent.GetService(this, 0, acceptIntent, flag);
                 }
                 else
                 {
-                    const PendingIntentFlags flag = PendingIntentFlags.OneShot;
+                    const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.OneShot;
                     acceptPendingIntent = PendingIntent.GetService(this, 0, acceptIntent, flag);
                 }
                 try
@@ -232,12 +233,12 @@ namespace ObriMex.Droid.Services
                 PendingIntent denyPendingIntent;
                 if ((int)Android.OS.Build.VERSION.SdkInt >= 31) // Android 12 (S) API 31
                 {
-                    const PendingIntentFlags flag = PendingIntentFlags.Immutable;
+                    const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
                     denyPendingIntent = PendingIntent.GetService(this, 0, denyIntent, flag);
                 }
                 else
                 {
-                    const PendingIntentFlags flag = PendingIntentFlags.OneShot;
+                    const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.OneShot;
                     denyPendingIntent = PendingIntent.GetService(this, 0, denyIntent, flag);
                 }
                 

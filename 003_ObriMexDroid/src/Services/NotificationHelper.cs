@@ -29,7 +29,7 @@ namespace ObriMex.Droid.Services
                 }
             }
 
-            var notificationBuilder = new NotificationCompat.Builder(context)
+            var notificationBuilder = new NotificationCompat.Builder(context, channelId)
                     .SetDefaults((int)NotificationDefaults.All)
                     .SetPriority((int)NotificationPriority.Max)
                     .SetSmallIcon(Resource.Mipmap.notification_icon)

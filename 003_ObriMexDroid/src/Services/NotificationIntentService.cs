@@ -21,7 +21,7 @@ namespace ObriMex.Droid.Services
                 // notification.
                 notificationManager.Cancel(0);
 
-                var action1 = intent.Extras.GetString("action");
+                var action1 = intent?.Extras?.GetString("action");
                 // A missing or blank action opens SplashActivity. Any other value opens
                 // NotificationActivity.
                 if (string.IsNullOrWhiteSpace(action1))

@@ -24,13 +24,12 @@ namespace ObriMex.Droid.Services
             try
             {
                 Log.Info("RegistrationIntentService", "Calling InstanceID.GetToken");
-                // Serializes token reads across overlapping work items. The returned task isn't
-                // awaited, so the lock covers reading the token and starting the upload, not its
-                // completion.
+                // Serializes token reads across overlapping work items. The upload is waited for,
+                // so the wake lock is held until it completes and its failure is logged below.
                 lock (Locker)
                 {
                     var token = FirebaseInstanceId.Instance.Token;
-                    SendRegistrationToAppServer(token);
+                    SendRegistrationToAppServer(token).GetAwaiter().GetResult();
                 }
             }
             catch (TaskCanceledException)

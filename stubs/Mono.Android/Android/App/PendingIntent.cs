@@ -1,5 +1,7 @@
 // Stand-in for Mono.Android: android.app.PendingIntent, an intent the system sends later for the app.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Android.Content;
 
 namespace Android.App
@@ -13,8 +15,10 @@ namespace Android.App
     }
 
     /// <summary>
-    /// Each call makes its own pending intent with a copy of the intent and its extras. A OneShot
-    /// one can be sent once.
+    /// Keeps a copy of the intent and its extras. As on Android, asking again for an intent equal to
+    /// a live pending intent's (the same kind, request code, component, action and data; extras
+    /// aside) gives back that pending intent: with the new extras under UpdateCurrent, else with its
+    /// old ones. A OneShot one can be sent once.
     /// </summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
@@ -23,6 +27,8 @@ namespace Android.App
             Activity,
             Service,
         }
+
+        static readonly List<PendingIntent> Live = new List<PendingIntent>();
 
         readonly Kind _kind;
         readonly Context _context;
@@ -38,18 +44,39 @@ namespace Android.App
             Intent = new Intent(intent);
         }
 
-        internal Intent Intent { get; }
+        internal Intent Intent { get; private set; }
 
         internal int RequestCode { get; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent(Kind.Activity, context, requestCode, intent, flags);
+            return Get(Kind.Activity, context, requestCode, intent, flags);
         }
 
         public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
-            return new PendingIntent(Kind.Service, context, requestCode, intent, flags);
+            return Get(Kind.Service, context, requestCode, intent, flags);
+        }
+
+        static PendingIntent Get(Kind kind, Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (Live)
+            {
+                Live.RemoveAll(p => p._canceled);
+                var existing = Live.FirstOrDefault(p => p._kind == kind && p.RequestCode == requestCode && p.Intent.ComponentType == intent.ComponentType
+                                                       && p.Intent.Action == intent.Action && Equals(p.Intent.Data, intent.Data));
+                if (existing == null)
+                {
+                    existing = new PendingIntent(kind, context, requestCode, intent, flags);
+                    Live.Add(existing);
+                }
+                else if ((flags & PendingIntentFlags.UpdateCurrent) != 0)
+                {
+                    existing.Intent = new Intent(intent);
+                }
+
+                return existing;
+            }
         }
 
         /// <summary>

@@ -40,6 +40,13 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
     {
+        /// <summary>
+        /// Each drawable here is already its caller's own, so there is no shared state to copy.
+        /// </summary>
+        public virtual Drawable Mutate()
+        {
+            return this;
+        }
     }
 
     /// <summary>

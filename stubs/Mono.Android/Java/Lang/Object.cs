@@ -126,4 +126,11 @@ namespace Java.Lang
             return false;
         }
     }
+
+    /// <summary>
+    /// java.lang.CharSequence; a text's ToString gives its characters.
+    /// </summary>
+    public interface ICharSequence
+    {
+    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android: android.hardware.biometrics.BiometricPrompt, shown as an open item (touch, wrong, cancel).
+// Stand-in for Mono.Android: android.hardware.biometrics.BiometricPrompt, shown as an open item (touch, wrong, cancel; back dismisses it).
 using System;
 using System.Text;
 using Android.App;
@@ -8,6 +8,11 @@ using Java.Util.Concurrent;
 
 namespace Android.Hardware.Biometrics
 {
+    public enum BiometricErrorCode
+    {
+        UserCanceled = 10,
+    }
+
     public class BiometricPrompt : Java.Lang.Object
     {
         readonly Builder _builder;
@@ -36,6 +41,25 @@ namespace Android.Hardware.Biometrics
 
             public virtual void OnAuthenticationFailed()
             {
+            }
+
+            public virtual void OnAuthenticationError(BiometricErrorCode errorCode, Java.Lang.ICharSequence errString)
+            {
+            }
+        }
+
+        sealed class Text : Java.Lang.Object, Java.Lang.ICharSequence
+        {
+            readonly string _text;
+
+            public Text(string text)
+            {
+                _text = text;
+            }
+
+            public override string ToString()
+            {
+                return _text;
             }
         }
 
@@ -100,6 +124,15 @@ namespace Android.Hardware.Biometrics
                     DeviceHost.RemoveItem(this);
                     Run(b.NegativeExecutor, () => b.NegativeListener?.OnClick(null, (int)DialogButtonType.Negative));
                 }
+            }
+
+            /// <summary>
+            /// The back key dismisses the prompt as a cancellation by the user, as on Android.
+            /// </summary>
+            internal override void Back()
+            {
+                DeviceHost.RemoveItem(this);
+                Run(_executor, () => _callback.OnAuthenticationError(BiometricErrorCode.UserCanceled, new Text("Authentication canceled by user.")));
             }
         }
 
