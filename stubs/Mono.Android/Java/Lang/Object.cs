@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android: java.lang.Object, the base of every managed peer of a Java object.
+// Stand-in for Mono.Android: java.lang.Object, the base of every managed peer of a Java object, and java.lang.CharSequence.
 using System;
 using System.Reflection;
 using Android.Runtime;
