@@ -9,7 +9,7 @@ namespace ObriMex.Services
     {
         object Context { get; set; }
 
-        string GetLagacyToken(int index);
+        string GetLegacyToken(int index);
 
         int GetLegacyTokenCount();
 

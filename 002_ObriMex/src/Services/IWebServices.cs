@@ -12,7 +12,7 @@ namespace ObriMex.Services
 
         Task<HttpResponseMessage> PostResetPasswordAsync(string url, string user, string notificationToken, string hashedSeed);
 
-        Task<HttpResponseMessage> PostResetPassworRequestdAsync(string url, string user, string newPassword, string hashedSeed, string totp);
+        Task<HttpResponseMessage> PostResetPasswordRequestAsync(string url, string user, string newPassword, string hashedSeed, string totp);
 
         Task<HttpResponseMessage> PostGetPendingResponseAsync(string url, string user, string notificationToken, string hashedSeed);
 

@@ -96,7 +96,7 @@ namespace ObriMex.Services
 
                     try
                     {
-                        tokenString = _legacyTokenService.GetLagacyToken(i);
+                        tokenString = _legacyTokenService.GetLegacyToken(i);
                         if (string.IsNullOrWhiteSpace(tokenString))
                         {
                             _analyticsService.TrackEvent(AnalyticsEvents.TokenMigrationReadingFailed, new Dictionary<string, string>

@@ -662,7 +662,7 @@ namespace ObriMex.Services
         {
             try
             {
-                return await _webServices.PostResetPassworRequestdAsync(token.EnrolUrl, token.User, newPassword, hashedSeed, token.Passcode);
+                return await _webServices.PostResetPasswordRequestAsync(token.EnrolUrl, token.User, newPassword, hashedSeed, token.Passcode);
             }
             catch (Exception ex)
             {

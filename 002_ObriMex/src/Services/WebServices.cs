@@ -145,7 +145,7 @@ namespace ObriMex.Services
         /// still goes out with whatever coordinates were set, unless the exception is one to be
         /// ignored, in which case null is returned and nothing is sent.
         /// </summary>
-        public async Task<HttpResponseMessage> PostResetPassworRequestdAsync(string url, string user, string newPassword, string hashedSeed, string totp)
+        public async Task<HttpResponseMessage> PostResetPasswordRequestAsync(string url, string user, string newPassword, string hashedSeed, string totp)
         {
             HttpClient _httpHandler = CreateHttpClient();
 

@@ -37,7 +37,7 @@ namespace ObriMex.Droid.Services
         /// <summary>
         /// Returns null when the native reader is missing or throws.
         /// </summary>
-        public string GetLagacyToken(int index)
+        public string GetLegacyToken(int index)
         {
             try
             {

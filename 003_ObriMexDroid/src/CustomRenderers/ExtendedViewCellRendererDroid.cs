@@ -8,10 +8,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 
-[assembly: ExportRenderer(typeof(ExtendedViewCell), typeof(ExtendedViewCellRenderedDroid))]
+[assembly: ExportRenderer(typeof(ExtendedViewCell), typeof(ExtendedViewCellRendererDroid))]
 namespace ObriMex.Droid.CustomRenderers
 {
-    public class ExtendedViewCellRenderedDroid : ViewCellRenderer
+    public class ExtendedViewCellRendererDroid : ViewCellRenderer
     {
         private View _cellCore;
         private Drawable _unselectedBackground;
