@@ -305,11 +305,11 @@ namespace ObriMex.Models
         {
             int counter = passcodeService.GetCounter(Period);
             string key = Token;
-            int offSet = 0;
+            int suffix = 0;
             byte[] secretBytes;
             if (Token.Length == 13)
             {
-                secretBytes = TokenService.EnlargeSecretToken(ref key, out offSet, deviceId);
+                secretBytes = TokenService.EnlargeSecretToken(ref key, out suffix, deviceId);
             }
             else
             {

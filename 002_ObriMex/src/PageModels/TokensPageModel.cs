@@ -120,11 +120,11 @@ namespace ObriMex.PageModels
 
                 var counter = _passcodeService.GetCounter(token.Period);
                 var replaceToken = token.Token;
-                var generatedPassCode = token.Token.Length == 13
+                var seed = token.Token.Length == 13
                     ? TokenService.EnlargeSecretToken(ref replaceToken, out _, _deviceIdService.GetDeviceId())
                     : SoftTokenBase32Helper.Base32Decode(token.Token);
 
-                token.Passcode = _passcodeService.GeneratePasscode(generatedPassCode, counter);
+                token.Passcode = _passcodeService.GeneratePasscode(seed, counter);
             }
 
             foreach (var t in tokens.Where(t => string.IsNullOrWhiteSpace(t.Token)))

@@ -41,15 +41,15 @@ namespace ObriMex.Pages
                 {
                     // The default overlay builds its own flash button and labels, so they are
                     // found by type; the first Button is taken to be the flash toggle.
-                    var b = overlay.Children.FirstOrDefault(c => c is Button);
+                    var flashButton = overlay.Children.FirstOrDefault(c => c is Button);
 
-                    if (b != null)
+                    if (flashButton != null)
                     {
                         // BoldFont is stored as OnPlatform<string>, so it is cast back to string
                         // to get the current platform's family.
                         var font = (OnPlatform<string>)Application.Current.Resources["BoldFont"];
-                        ((Button) b).FontFamily = (string) font;
-                        b.Margin = new Thickness(0, 20, 20, 0);
+                        ((Button) flashButton).FontFamily = (string) font;
+                        flashButton.Margin = new Thickness(0, 20, 20, 0);
                     }
 
                 }
@@ -58,13 +58,13 @@ namespace ObriMex.Pages
                 //Add custom scan text
                 try
                 {
-                    var b = overlay.Children.FirstOrDefault(c => c is Label);
+                    var topLabel = overlay.Children.FirstOrDefault(c => c is Label);
 
-                    if (b != null)
+                    if (topLabel != null)
                     {
                         var font = (OnPlatform<string>)Application.Current.Resources["BoldFont"];
-                        ((Label)b).FontFamily = (string)font;
-                        ((Label) b).Text = ViewModel.TranslationService.Translate("ScanScreenTopText");
+                        ((Label)topLabel).FontFamily = (string)font;
+                        ((Label) topLabel).Text = ViewModel.TranslationService.Translate("ScanScreenTopText");
                     }
 
                 }
@@ -75,13 +75,13 @@ namespace ObriMex.Pages
                 {
                     // The last Label is taken as the bottom caption; with a single Label it would
                     // also overwrite the top text.
-                    var b = overlay.Children.LastOrDefault(c => c is Label);
+                    var bottomLabel = overlay.Children.LastOrDefault(c => c is Label);
 
-                    if (b != null)
+                    if (bottomLabel != null)
                     {
                         var font = (OnPlatform<string>)Application.Current.Resources["BoldFont"];
-                        ((Label)b).FontFamily = (string)font;
-                        ((Label) b).Text = ViewModel.TranslationService.Translate("ScanScreenBottomText");
+                        ((Label)bottomLabel).FontFamily = (string)font;
+                        ((Label) bottomLabel).Text = ViewModel.TranslationService.Translate("ScanScreenBottomText");
                     }
                 }
                 catch

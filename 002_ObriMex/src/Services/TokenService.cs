@@ -275,12 +275,12 @@ namespace ObriMex.Services
 
                 // The secret handling must match GetSoftToken: a 13-character secret is expanded
                 // with the device suffix, and any other length is decoded as Base32.
-                var tokenResult = token.Length == 13
+                var seed = token.Length == 13
                     ? EnlargeSecretToken(ref token, out _, _deviceIdService.GetDeviceId())
                     : SoftTokenBase32Helper.Base32Decode(token);
 
-                var generatedPassCode1 = _passcodeService.GeneratePasscode(tokenResult, counter1);
-                var generatedPassCode2 = _passcodeService.GeneratePasscode(tokenResult, counter2);
+                var generatedPassCode1 = _passcodeService.GeneratePasscode(seed, counter1);
+                var generatedPassCode2 = _passcodeService.GeneratePasscode(seed, counter2);
 
                 var generatedHash = SoftTokenBase32Helper.Base32EncodeTwoIntegers(
                     Convert.ToInt32(generatedPassCode1),
@@ -307,20 +307,20 @@ namespace ObriMex.Services
         /// </summary>
         public string GetChallengeResponse(string token, int period, string challenge)
         {
-            var tokenResult = token.Length == 13
+            var seed = token.Length == 13
                 ? EnlargeSecretToken(ref token, out _, _deviceIdService.GetDeviceId())
                 : SoftTokenBase32Helper.Base32Decode(token);
 
-            var seedForAccept = SoftTokenBase32Helper.HexToBuffer(challenge);
+            var challengeBytes = SoftTokenBase32Helper.HexToBuffer(challenge);
 
             // Appending an empty challenge leaves the seed unchanged.
-            GetSeedForAccept(ref tokenResult, seedForAccept);
+            GetSeedForAccept(ref seed, challengeBytes);
 
             var tokenNo = _passcodeService.GetCounter(period);
             var nextTokenNo = (tokenNo + 1);
 
-            var passcode = _passcodeService.GeneratePasscode(tokenResult, tokenNo);
-            var nextPasscode = _passcodeService.GeneratePasscode(tokenResult, nextTokenNo);
+            var passcode = _passcodeService.GeneratePasscode(seed, tokenNo);
+            var nextPasscode = _passcodeService.GeneratePasscode(seed, nextTokenNo);
 
             return $"{passcode} {nextPasscode}";
         }
@@ -379,7 +379,7 @@ namespace ObriMex.Services
         {
             //We don't know which token this is yet, so assume its normal by default
             var tokenResult = TokenResult.Success;
-            byte[] lorviLinTokenResult = null;
+            byte[] lorviLinSeed = null;
             var checkCode = string.Empty;
             // The unexpanded secret is what gets stored, because later code tells the token kind
             // from its length of 13.
@@ -389,16 +389,16 @@ namespace ObriMex.Services
             {
                 if (secret.Length == 13)
                 {
-                    lorviLinTokenResult = EnlargeSecretToken(ref secret, out int suffix, _deviceIdService.GetDeviceId());
+                    lorviLinSeed = EnlargeSecretToken(ref secret, out int suffix, _deviceIdService.GetDeviceId());
 
-                    checkCode = SeedHelper.GenerateCheckCode(_passcodeService, lorviLinTokenResult, suffix, period);
+                    checkCode = SeedHelper.GenerateCheckCode(_passcodeService, lorviLinSeed, suffix, period);
                     tokenResult = TokenResult.SplitToken;
                 }
                 else if (secret.Length == 16)
                 {
-                    lorviLinTokenResult = SoftTokenBase32Helper.Base32Decode(secret);
+                    lorviLinSeed = SoftTokenBase32Helper.Base32Decode(secret);
 
-                    checkCode = SeedHelper.GenerateCheckCode(_passcodeService, lorviLinTokenResult, 0, period);
+                    checkCode = SeedHelper.GenerateCheckCode(_passcodeService, lorviLinSeed, 0, period);
                 }
                 else
                 {
@@ -410,19 +410,19 @@ namespace ObriMex.Services
             {
                 if (secret.Length == 13)
                 {
-                    lorviLinTokenResult = EnlargeSecretToken(ref secret, out int suffix, _deviceIdService.GetDeviceId());
+                    lorviLinSeed = EnlargeSecretToken(ref secret, out int suffix, _deviceIdService.GetDeviceId());
 
-                    checkCode = SeedHelper.GenerateCheckCode(_passcodeService, lorviLinTokenResult, suffix, period);
+                    checkCode = SeedHelper.GenerateCheckCode(_passcodeService, lorviLinSeed, suffix, period);
                     tokenResult = TokenResult.SplitToken;
                 }
 
                 // This overwrites the expanded seed from just above with the Base32 decode of the
                 // secret, which by now is the expanded secret.
-                lorviLinTokenResult = SoftTokenBase32Helper.Base32Decode(secret);
+                lorviLinSeed = SoftTokenBase32Helper.Base32Decode(secret);
             }
 
             var counter = _passcodeService.GetCounter(period);
-            var lorviLinGeneratedPassCode = _passcodeService.GeneratePasscode(lorviLinTokenResult, counter);
+            var lorviLinGeneratedPassCode = _passcodeService.GeneratePasscode(lorviLinSeed, counter);
 
             if (string.IsNullOrWhiteSpace(display))
             {
@@ -682,23 +682,23 @@ namespace ObriMex.Services
                 return;
             }
 
-            int seedSecLen = seed.Length;
-            int secTopLen = challenge.Length;
-            byte[] seedForAcceptTask = new byte[seedSecLen + secTopLen];
+            int seedLength = seed.Length;
+            int challengeLength = challenge.Length;
+            byte[] seedForAccept = new byte[seedLength + challengeLength];
 
-            for (int i = 0; i < seedSecLen; i++)
+            for (int i = 0; i < seedLength; i++)
             {
                 int seedByte = seed[i];
-                seedForAcceptTask[i] = (byte)seedByte;
+                seedForAccept[i] = (byte)seedByte;
             }
 
-            for (int i = 0; i < secTopLen; i++)
+            for (int i = 0; i < challengeLength; i++)
             {
                 int challengeByte = challenge[i];
-                seedForAcceptTask[seedSecLen + i] = (byte)challengeByte;
+                seedForAccept[seedLength + i] = (byte)challengeByte;
             }
 
-            seed = seedForAcceptTask;
+            seed = seedForAccept;
         }
     }
 }

@@ -44,11 +44,11 @@ namespace ObriMex.Services
         /// </summary>
         public async Task<HttpResponseMessage> PostEnrolAsync(string qrCodeScanResult, string user, string checkCode, string hashedSeed)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
-            Uri abc = new Uri(qrCodeScanResult);
+            Uri qrCodeUri = new Uri(qrCodeScanResult);
 
-            NameValueCollection QueryStringparameters = HttpUtility.ParseQueryString(abc.Query);
+            NameValueCollection QueryStringparameters = HttpUtility.ParseQueryString(qrCodeUri.Query);
 
             string EnrolBaseUrl = QueryStringparameters.Get("secenrol");
 
@@ -60,7 +60,7 @@ namespace ObriMex.Services
             var stringContent = new StringContent(content, Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(enrolUrl, stringContent);
+                return await httpClient.PostAsync(enrolUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -84,14 +84,14 @@ namespace ObriMex.Services
 
         public async Task<HttpResponseMessage> PostRegisterAsync(string url, string user, string notificationToken, string hashedSeed)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
             string content = await CreateRegisterContent(url, user, notificationToken, hashedSeed);
             string registerUrl = GetEnrolURL(url);
             var stringContent = new StringContent(content, Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(registerUrl, stringContent);
+                return await httpClient.PostAsync(registerUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -113,14 +113,14 @@ namespace ObriMex.Services
 
         public async Task<HttpResponseMessage> PostResetPasswordAsync(string url, string user, string notificationToken, string hashedSeed)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
             string content = await CreateResetPasswordContent(url, user, notificationToken, hashedSeed);
             var resetPasswordUrl = GetEnrolURL(url);
             var stringContent = new StringContent(content, Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(resetPasswordUrl, stringContent);
+                return await httpClient.PostAsync(resetPasswordUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -147,7 +147,7 @@ namespace ObriMex.Services
         /// </summary>
         public async Task<HttpResponseMessage> PostResetPasswordRequestAsync(string url, string user, string newPassword, string hashedSeed, string totp)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
             string lat = string.Empty;
             string longi = string.Empty;
@@ -205,7 +205,7 @@ namespace ObriMex.Services
             var stringContent = new StringContent(content, Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(resetPassRequestUrl, stringContent);
+                return await httpClient.PostAsync(resetPassRequestUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -227,7 +227,7 @@ namespace ObriMex.Services
 
         public async Task<HttpResponseMessage> PostGetPendingResponseAsync(string url, string user, string notificationToken, string hashedSeed)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
             string content = await CreateGetPendingContent(url, user, notificationToken, hashedSeed);
 
@@ -235,7 +235,7 @@ namespace ObriMex.Services
             var stringContent = new StringContent(content, Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(getPendingUrl, stringContent);
+                return await httpClient.PostAsync(getPendingUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -261,7 +261,7 @@ namespace ObriMex.Services
         /// </summary>
         public async Task<HttpResponseMessage> PostAcceptResponseAsync(string url, string user, string challenge, string challengeResponse, string hashedSeed, bool isLocationRequired = false)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
             string lat = string.Empty;
             string longi = string.Empty;
@@ -344,7 +344,7 @@ namespace ObriMex.Services
             var stringContent = new StringContent(content, Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(acceptResponseUrl, stringContent);
+                return await httpClient.PostAsync(acceptResponseUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -368,9 +368,9 @@ namespace ObriMex.Services
         {
             try
             {
-                string ipaddreed = "";
+                string ipAddress = "";
 
-                return ipaddreed;
+                return ipAddress;
 
             }
             catch (Exception ex)
@@ -432,12 +432,12 @@ namespace ObriMex.Services
         /// </summary>
         public async Task<HttpResponseMessage> GetOrganizationResponseAsync(string url)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
-            var acceptResponseUrl = GetOrganizationZoneURL(url);
+            var organizationZoneUrl = GetOrganizationZoneURL(url);
             try
             {
-                return await _httpHandler.GetAsync(acceptResponseUrl);
+                return await httpClient.GetAsync(organizationZoneUrl);
             }
             catch (Exception ex)
             {
@@ -459,13 +459,13 @@ namespace ObriMex.Services
 
         public async Task<HttpResponseMessage> GetOrganizationQuestionWithSettingsAsync(string url, string hash, string user, string totp)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
-            var getPendingUrl = GetEnrolURL(url);
+            var enrolUrl = GetEnrolURL(url);
             var stringContent = new StringContent(await CreateGetSecretQuestionContent(hash, user, totp), Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(getPendingUrl, stringContent);
+                return await httpClient.PostAsync(enrolUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -488,15 +488,15 @@ namespace ObriMex.Services
 
         public async Task<HttpResponseMessage> PostVerifyQuestionSecretAsync(string url, SecretQuestionRequestModel model, string user, string hash, string totp)
         {
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
-            var getPendingUrl = GetEnrolURL(url);
+            var enrolUrl = GetEnrolURL(url);
 
             // model must not be null, because its fields are read before the try block.
             var stringContent = new StringContent(await CreateVerifySecretQuestionContent(hash, model.OrganizationQuestionSecretId.ToString(), model.Answer, user, totp), Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(getPendingUrl, stringContent);
+                return await httpClient.PostAsync(enrolUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -582,14 +582,14 @@ namespace ObriMex.Services
 
             // The client is created only after the location lookup, so an early null return does
             // not create it.
-            HttpClient _httpHandler = CreateHttpClient();
+            HttpClient httpClient = CreateHttpClient();
 
             string content = CreateDenyContent(user, challenge, hashedSeed, lat, longi, mockProvider, ipAddress);
             var rejectResponseUrl = GetEnrolURL(url);
             var stringContent = new StringContent(content, Encoding.UTF8);
             try
             {
-                return await _httpHandler.PostAsync(rejectResponseUrl, stringContent);
+                return await httpClient.PostAsync(rejectResponseUrl, stringContent);
             }
             catch (Exception ex)
             {
@@ -616,25 +616,25 @@ namespace ObriMex.Services
                 return string.Empty;
             }
 
-            string a = enrolUrl;
+            string url = enrolUrl;
             // The whole URL is lowercased, path and query included, so any case-sensitive part of
             // the server path is lost here.
-            a = a.ToLower();
+            url = url.ToLower();
 
             // Adding the slash first lets the next check see "/secenrol/" and skip appending a
             // second segment.
-            if (a.EndsWith("/secenrol", StringComparison.OrdinalIgnoreCase))
+            if (url.EndsWith("/secenrol", StringComparison.OrdinalIgnoreCase))
             {
-                a += "/";
+                url += "/";
             }
 
-            if (!a.EndsWith("/secenrol/", StringComparison.OrdinalIgnoreCase))
+            if (!url.EndsWith("/secenrol/", StringComparison.OrdinalIgnoreCase))
             {
                 // Avoids a double slash when the base already ends in "/".
-                a = a.EndsWith("/", StringComparison.OrdinalIgnoreCase) ? a + "secenrol/" : a + "/secenrol/";
+                url = url.EndsWith("/", StringComparison.OrdinalIgnoreCase) ? url + "secenrol/" : url + "/secenrol/";
             }
-            a = a + "enrol.exe?ZenraroOnline=" + _config.ApiVersion.ToString();
-            return a;
+            url = url + "enrol.exe?ZenraroOnline=" + _config.ApiVersion.ToString();
+            return url;
         }
 
         private string GetOrganizationZoneURL(string Organizationurl)
@@ -644,17 +644,17 @@ namespace ObriMex.Services
                 return string.Empty;
             }
 
-            string a = Organizationurl;
-            a = a.ToLower();
+            string url = Organizationurl;
+            url = url.ToLower();
 
-            var uri = new Uri(a);
+            var uri = new Uri(url);
             string domain = uri.Host;
             // The organisation code is taken as everything before the first dot of the host.
-            string qr = domain.Split('.')[0];
+            string organizationCode = domain.Split('.')[0];
 
             // The path, if any, gives way to the gateway's; scheme, host and port stay.
-            a = uri.GetLeftPart(UriPartial.Authority) + "/ApiGateway/api/organization/SafeLocations/allByOrgCode/";
-            return a + qr;
+            url = uri.GetLeftPart(UriPartial.Authority) + "/ApiGateway/api/organization/SafeLocations/allByOrgCode/";
+            return url + organizationCode;
         }
 
         /// <summary>
@@ -662,12 +662,12 @@ namespace ObriMex.Services
         /// </summary>
         private string GetOrganizationQuestionWithSettings(string Orgurl)
         {
-            string a = Orgurl.ToLower();
-            var uri = new Uri(a);
+            string url = Orgurl.ToLower();
+            var uri = new Uri(url);
             string domain = uri.Host;
-            string qr = domain.Split('.')[0];
-            a = a + "/api/OrganizationQuestionSecret/GetOrganizationQuestionWithSettings/" + qr;
-            return a;
+            string organizationCode = domain.Split('.')[0];
+            url = url + "/api/OrganizationQuestionSecret/GetOrganizationQuestionWithSettings/" + organizationCode;
+            return url;
         }
 
         /// <summary>
@@ -675,12 +675,12 @@ namespace ObriMex.Services
         /// </summary>
         private string GetVerifyQuestionSecretURL(string Orgurl, string user)
         {
-            string a = Orgurl.ToLower();
-            var uri = new Uri(a);
+            string url = Orgurl.ToLower();
+            var uri = new Uri(url);
             string domain = uri.Host;
-            string qr = domain.Split('.')[0];
-            a = a + "/api/QuestionSecretAnswer/VerifyQuestionSecret/" + qr + "/" + user;
-            return a;
+            string organizationCode = domain.Split('.')[0];
+            url = url + "/api/QuestionSecretAnswer/VerifyQuestionSecret/" + organizationCode + "/" + user;
+            return url;
         }
 
         private string CreateEnrolContent(string qrCodeUrl, string user, string checkCode, string hashedSeed)
@@ -789,16 +789,16 @@ namespace ObriMex.Services
         {
             // The seed is appended to the content and never sent; only the digest goes out. An
             // empty hashedSeed still yields a signature, just over the content alone.
-            string a = content + hashedSeed;
-            UTF8Encoding uTF8Encoding = new UTF8Encoding();
-            byte[] bytes = uTF8Encoding.GetBytes(a);
+            string signedText = content + hashedSeed;
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] bytes = utf8Encoding.GetBytes(signedText);
             var shaM = new SHA256Managed();
 
             byte[] sha256 = shaM.ComputeHash(bytes);
             // BufferToHex with empty prefix and separator gives a continuous hex string, 32 bytes
             // becoming 64 characters.
-            string b = SoftTokenBase32Helper.BufferToHex(sha256, string.Empty, string.Empty);
-            return content + "&SIGNATURE=" + SoftTokenBase32Helper.UrlEncode(b);
+            string signature = SoftTokenBase32Helper.BufferToHex(sha256, string.Empty, string.Empty);
+            return content + "&SIGNATURE=" + SoftTokenBase32Helper.UrlEncode(signature);
         }
 
         /// <summary>

@@ -43,8 +43,8 @@ namespace ObriMex.Droid.CustomRenderers
                 if (_selected)
                 {
                     // The sender is expected to be an ExtendedViewCell.
-                    var s = sender as ExtendedViewCell;
-                    _cellCore.SetBackgroundColor(s.SelectedBackgroundColor.ToAndroid());
+                    var cell = sender as ExtendedViewCell;
+                    _cellCore.SetBackgroundColor(cell.SelectedBackgroundColor.ToAndroid());
                 }
                 else
                 {

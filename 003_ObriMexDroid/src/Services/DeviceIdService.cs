@@ -70,9 +70,9 @@ namespace ObriMex.Droid.Services
                     editor.Commit();
                 }
             }
-            catch (Exception e2)
+            catch (Exception ex)
             {
-                Log.Error("Failed to save device id to prefs", e2);
+                Log.Error("Failed to save device id to prefs", ex);
             }
         }
     }

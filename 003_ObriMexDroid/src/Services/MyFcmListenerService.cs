@@ -173,8 +173,8 @@ namespace ObriMex.Droid.Services
                 acceptIntent.PutExtra("passwordreset", strIsResetPassword2);
                 var strIsRequiredlocation2 = IsRequiredlocation ? "True" : "False";
                 acceptIntent.PutExtra("requiredLocation", strIsRequiredlocation2);
-                var strIsRequiredlocation3 = IsBothPushAndBio ? "True" : "False";
-                acceptIntent.PutExtra("requiredBioAuth", strIsRequiredlocation3);
+                var strIsBothPushAndBio2 = IsBothPushAndBio ? "True" : "False";
+                acceptIntent.PutExtra("requiredBioAuth", strIsBothPushAndBio2);
 
 
                 acceptIntent.AddFlags(ActivityFlags.ClearTop);
@@ -205,7 +205,7 @@ namespace ObriMex.Droid.Services
                         acceptIntent.PutExtra("message", message);
                         acceptIntent.PutExtra("passwordreset", strIsResetPassword2);
                         acceptIntent.PutExtra("requiredLocation", strIsRequiredlocation2);
-                        acceptIntent.PutExtra("requiredBioAuth", strIsRequiredlocation3);
+                        acceptIntent.PutExtra("requiredBioAuth", strIsBothPushAndBio2);
                         acceptIntent.AddFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
                         if ((int)Android.OS.Build.VERSION.SdkInt >= 31) // Android 12 (S) API 31
                         {
@@ -227,7 +227,7 @@ namespace ObriMex.Droid.Services
 
                 // Deny carries the location and unlocking flags but no password-reset flag.
                 denyIntent.PutExtra("requiredLocation", strIsRequiredlocation2);
-                denyIntent.PutExtra("requiredBioAuth", strIsRequiredlocation3);
+                denyIntent.PutExtra("requiredBioAuth", strIsBothPushAndBio2);
 
                 denyIntent.AddFlags(ActivityFlags.ClearTop);
                 PendingIntent denyPendingIntent;

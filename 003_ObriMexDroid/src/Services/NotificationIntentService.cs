@@ -21,13 +21,13 @@ namespace ObriMex.Droid.Services
                 // notification.
                 notificationManager.Cancel(0);
 
-                var action1 = intent?.Extras?.GetString("action");
+                var action = intent?.Extras?.GetString("action");
                 // A missing or blank action opens SplashActivity. Any other value opens
                 // NotificationActivity.
-                if (string.IsNullOrWhiteSpace(action1))
-                    action1 = "default";
+                if (string.IsNullOrWhiteSpace(action))
+                    action = "default";
 
-                var buttonClickIntent = action1 == "default"
+                var buttonClickIntent = action == "default"
                     ? new Intent(this, typeof(SplashActivity))
                     : new Intent(this, typeof(NotificationActivity));
 

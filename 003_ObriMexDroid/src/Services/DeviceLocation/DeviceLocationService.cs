@@ -17,16 +17,16 @@ namespace ObriMex.Droid.Services.DeviceLocation
         /// </summary>
         public bool isGpsAvailable()
         {
-            bool requestPermission = false;
+            bool isGpsEnabled = false;
             if (!((LocationManager)Android.App.Application.Context.GetSystemService(Context.LocationService)).IsProviderEnabled(LocationManager.GpsProvider))
             {
-                requestPermission = false;
+                isGpsEnabled = false;
             }
             else 
             {
-                requestPermission = true;
+                isGpsEnabled = true;
             }
-            return requestPermission;
+            return isGpsEnabled;
         }
         
         public void OpenSettings()
