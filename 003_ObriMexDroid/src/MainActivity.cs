@@ -62,11 +62,11 @@ namespace ObriMex.Droid
         // Process result of activity fired by notification tray
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            // 456 is handled as a token-unlock result and 654 as a sign-in or password-reset
-            // result; other codes go straight to the base class.
-            if (requestCode == 456 || requestCode == 654)
+            // AuthenticationRequestId is handled as a token-unlock result and BioAuthenticationRequestId
+            // as a sign-in or password-reset result; other codes go straight to the base class.
+            if (requestCode == AuthenticationService.AuthenticationRequestId || requestCode == AuthenticationService.BioAuthenticationRequestId)
             {
-                if (requestCode == 654)
+                if (requestCode == AuthenticationService.BioAuthenticationRequestId)
                 {
                     // After a confirmed sign-in, either normal authentication or the pending token
                     // password reset runs, never both; an unconfirmed one answers nothing.

@@ -62,7 +62,7 @@ namespace ObriMex.Helpers
                 EnrolUrl = query.Get("secenrol") ?? string.Empty,
                 Flags = query.Get("flags") ?? string.Empty,
                 Period = period,
-                Issuer = query.Get("issuer") ?? "LorviLin"
+                Issuer = query.Get("issuer") ?? TokenModel.LORVILIN_ISSUER
             };
         }
     }

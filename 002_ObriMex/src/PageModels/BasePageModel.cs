@@ -177,7 +177,7 @@ namespace ObriMex.PageModels
             {
                 try
                 {
-                    logoSource = await _themeService.GetImage(_themeService.CurrentTheme?.LorviLinUrl, "logo.png");
+                    logoSource = await _themeService.GetImage(_themeService.CurrentTheme?.LorviLinUrl, ThemeParser.LogoKey);
                 }
                 catch (Exception e)
                 {

@@ -62,7 +62,7 @@ namespace ObriMex.Pages
 			base.OnDisappearing();
 			// Only iOS expires unlocked tokens whenever the page is left; other platforms keep
 			// them until backgrounded.
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 			{
 				App.ShouldExpireUnlockedTokens = false;
 				ViewModel?.ExpireUnlockedTokensCommand?.Execute(null);

@@ -32,6 +32,6 @@ namespace ObriMex.Services
 
         string GetHashedSeed(string token, int period = 30);
 
-        TokenCreationResult GetSoftToken(string secret, string user, string display, string enrolUrl = "", int period = 30, string issuer = "LorviLin");
+        TokenCreationResult GetSoftToken(string secret, string user, string display, string enrolUrl = "", int period = 30, string issuer = TokenModel.LORVILIN_ISSUER);
     }
 }

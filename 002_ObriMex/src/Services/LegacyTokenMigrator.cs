@@ -199,7 +199,7 @@ namespace ObriMex.Services
         {
             // Secrets of length 13 or 16 are classed as "LorviLin"; every other length is
             // "Unknown".
-            var tokenType = (parsedToken.Token.Length == 13 || parsedToken.Token.Length == 16) ? "LorviLin" : "Unknown";
+            var tokenType = (parsedToken.Token.Length == 13 || parsedToken.Token.Length == 16) ? TokenModel.LORVILIN_ISSUER : "Unknown";
             var tokenResult = _tokenService.GetSoftToken(parsedToken.Token, parsedToken.User, parsedToken.Display, parsedToken.EnrolUrl, parsedToken.Period, tokenType);
 
             tokenResult.Token.IsPushEnabled = parsedToken.IsPushEnabled;

@@ -12,7 +12,7 @@ namespace ObriMex.Services
     {
         private long GetCurrentSeconds()
         {
-            return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+            return (long)(DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds;
         }
 
         /// <summary>

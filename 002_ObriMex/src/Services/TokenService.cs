@@ -244,8 +244,8 @@ namespace ObriMex.Services
                 return null;
             }
 
-            var counter1 = payload[0] - 65;
-            var counter2 = payload[1] - 65;
+            var counter1 = payload[0] - 'A';
+            var counter2 = payload[1] - 'A';
             var hash = payload.Substring(2);
 
             var tokensFromDb = await _tokenRepository.GetDataListAsync();
@@ -375,7 +375,7 @@ namespace ObriMex.Services
         /// With the default issuer, secrets must be 13 or 16 characters. For any other issuer the
         /// length is not checked, and only a 13-character secret gets a check code.
         /// </summary>
-        public TokenCreationResult GetSoftToken(string secret, string user, string display, string enrolUrl = "", int period = 30, string issuer = "LorviLin")
+        public TokenCreationResult GetSoftToken(string secret, string user, string display, string enrolUrl = "", int period = 30, string issuer = TokenModel.LORVILIN_ISSUER)
         {
             //We don't know which token this is yet, so assume its normal by default
             var tokenResult = TokenResult.Success;
@@ -385,7 +385,7 @@ namespace ObriMex.Services
             // from its length of 13.
             var originalSecret = secret;
 
-            if (issuer == "LorviLin")
+            if (issuer == TokenModel.LORVILIN_ISSUER)
             {
                 if (secret.Length == 13)
                 {

@@ -174,7 +174,7 @@ namespace ObriMex.Theming
 
             // Only the strings file carries colour keys; any other resource ends here once its
             // file is written.
-            if (!themeResource.FileName.Equals("app_strings_v9.txt", StringComparison.OrdinalIgnoreCase))
+            if (!themeResource.FileName.Equals(ThemeParser.AppStringsKey, StringComparison.OrdinalIgnoreCase))
                 return;
 
             if (!themeResource.AppStrings.Any())

@@ -182,7 +182,7 @@ namespace ObriMex.Theming
         {
             try
             {
-                if (string.IsNullOrWhiteSpace(lorviLinUrl) || string.IsNullOrWhiteSpace("app_strings_v9.txt") || !Uri.TryCreate(lorviLinUrl, UriKind.Absolute, out var url))
+                if (string.IsNullOrWhiteSpace(lorviLinUrl) || string.IsNullOrWhiteSpace(ThemeParser.AppStringsKey) || !Uri.TryCreate(lorviLinUrl, UriKind.Absolute, out var url))
                     return;
 
                 var path = Path.Combine(FileSystem.AppDataDirectory, url.Host);
@@ -190,7 +190,7 @@ namespace ObriMex.Theming
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
 
-                path = Path.Combine(path, "app_strings_v9.txt");
+                path = Path.Combine(path, ThemeParser.AppStringsKey);
 
                 if (!File.Exists(path))
                     return;

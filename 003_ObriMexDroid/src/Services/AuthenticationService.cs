@@ -58,7 +58,7 @@ namespace ObriMex.Droid.Services
                 try
                 {
                     Context context = (Context)Context;
-                    if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.P)
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.P)
                     {
                         if (BiometricAuthUtils.IsHardwareSupported(context) && BiometricAuthUtils.IsFingerprintAvailable(context))
                             return true;
@@ -105,7 +105,7 @@ namespace ObriMex.Droid.Services
 
             // API 22 and below, or no biometric hardware, goes straight to the device credential
             // screen. This route always uses AuthenticationRequestId, whatever isUnlocking is.
-            if ((int)Build.VERSION.SdkInt <= (int)BuildVersionCodes.LollipopMr1 || BiometricAuthUtils.IsHardwareSupported(context) == false)
+            if (Build.VERSION.SdkInt <= BuildVersionCodes.LollipopMr1 || BiometricAuthUtils.IsHardwareSupported(context) == false)
             {
                 KeyguardManager keyguardManager = (KeyguardManager)context.GetSystemService(Android.Content.Context.KeyguardService);
                 if (keyguardManager.IsKeyguardSecure)
@@ -117,7 +117,7 @@ namespace ObriMex.Droid.Services
             }
             else
             {
-                if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.P)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.P)
                 {
                     // On API 23 to 27 the app shows its own fingerprint dialog. The cast to
                     // AppCompatActivity is needed for SupportFragmentManager.

@@ -151,7 +151,7 @@ namespace ObriMex.Droid.Services
                 // From API 31 a PendingIntent must declare mutability, so Immutable is used there.
                 // Older versions use OneShot instead. UpdateCurrent gives a PendingIntent left from
                 // an earlier push this push's extras.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 31) // Android 12 (S) API 31
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.S)
                 {
                     intent.AddFlags(ActivityFlags.ClearTop);
                     const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
@@ -179,7 +179,7 @@ namespace ObriMex.Droid.Services
 
                 acceptIntent.AddFlags(ActivityFlags.ClearTop);
                 PendingIntent acceptPendingIntent;
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 31) // Android 12 (S) API 31
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.S)
                 {
                     const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
                     // Request code 0 is shared with the deny intent, but the target services
@@ -207,7 +207,7 @@ namespace ObriMex.Droid.Services
                         acceptIntent.PutExtra("requiredLocation", strIsRequiredlocation2);
                         acceptIntent.PutExtra("requiredBioAuth", strIsBothPushAndBio2);
                         acceptIntent.AddFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
-                        if ((int)Android.OS.Build.VERSION.SdkInt >= 31) // Android 12 (S) API 31
+                        if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.S)
                         {
                             const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
                             acceptPendingIntent = PendingIntent.GetActivity(this, 1, acceptIntent, flag);
@@ -231,7 +231,7 @@ namespace ObriMex.Droid.Services
 
                 denyIntent.AddFlags(ActivityFlags.ClearTop);
                 PendingIntent denyPendingIntent;
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 31) // Android 12 (S) API 31
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.S)
                 {
                     const PendingIntentFlags flag = PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable;
                     denyPendingIntent = PendingIntent.GetService(this, 0, denyIntent, flag);
@@ -244,9 +244,9 @@ namespace ObriMex.Droid.Services
                 
                 // The channel is created only once. Its importance is fixed at creation, so
                 // changing it here does not alter an existing channel.
-                string channelId = "push";
+                string channelId = MainActivity.CHANNEL_ID;
                 NotificationManager notificationManager = (NotificationManager)GetSystemService(NotificationService);
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
                 {
                     NotificationChannel channel = notificationManager.GetNotificationChannel(channelId);
                     if (channel == null)

@@ -12,13 +12,13 @@ namespace ObriMex.Droid.Services
     {
         public static void SendNotification(Context context, string title, string message)
         {
-            string channelId = "push";
+            string channelId = MainActivity.CHANNEL_ID;
             NotificationManager notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
 
             // Notification channels exist only from API 26. Once created, Android keeps a
             // channel's importance, so later changes to this name or importance don't reach
             // existing installs.
-            if ((int)Build.VERSION.SdkInt >= (int)BuildVersionCodes.O)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 NotificationChannel notificationChannel = notificationManager.GetNotificationChannel(channelId);
 

@@ -9,21 +9,19 @@ namespace ObriMex.Pages.Utils
 		protected override void OnAttachedTo(Page bindable)
 		{
 			var list = new List<ToolbarItem>();
-			string runtimePlatform = Device.RuntimePlatform;
-			string text = runtimePlatform;
 			// Only the list for the current platform is used; any other platform adds no toolbar
 			// items and only logs.
-			switch (text)
+			switch (Device.RuntimePlatform)
 			{
-			case "iOS":
+			case Device.iOS:
 				// Copied to a new list so a null platform list throws here rather than adding
 				// partially.
 				list = iOS.ToList();
 				break;
-			case "Android":
+			case Device.Android:
 				list = Android.ToList();
 				break;
-			case "UWP":
+			case Device.UWP:
 				list = Uwp.ToList();
 				break;
 			default:

@@ -7,6 +7,7 @@ namespace Android.OS
         O = 26,
         P = 28,
         Q = 29,
+        S = 31,
         Tiramisu = 33,
     }
 
