@@ -45,10 +45,10 @@ namespace ObriMex.Pages
 
                     if (flashButton != null)
                     {
-                        // BoldFont is stored as OnPlatform<string>, so it is cast back to string
-                        // to get the current platform's family.
+                        // BoldFont is stored as OnPlatform<string>, which converts to the current
+                        // platform's family.
                         var font = (OnPlatform<string>)Application.Current.Resources["BoldFont"];
-                        ((Button) flashButton).FontFamily = (string) font;
+                        ((Button) flashButton).FontFamily = font;
                         flashButton.Margin = new Thickness(0, 20, 20, 0);
                     }
 
@@ -63,7 +63,7 @@ namespace ObriMex.Pages
                     if (topLabel != null)
                     {
                         var font = (OnPlatform<string>)Application.Current.Resources["BoldFont"];
-                        ((Label)topLabel).FontFamily = (string)font;
+                        ((Label)topLabel).FontFamily = font;
                         ((Label) topLabel).Text = ViewModel.TranslationService.Translate("ScanScreenTopText");
                     }
 
@@ -80,7 +80,7 @@ namespace ObriMex.Pages
                     if (bottomLabel != null)
                     {
                         var font = (OnPlatform<string>)Application.Current.Resources["BoldFont"];
-                        ((Label)bottomLabel).FontFamily = (string)font;
+                        ((Label)bottomLabel).FontFamily = font;
                         ((Label) bottomLabel).Text = ViewModel.TranslationService.Translate("ScanScreenBottomText");
                     }
                 }

@@ -317,7 +317,7 @@ namespace ObriMex.Services
             GetSeedForAccept(ref seed, challengeBytes);
 
             var tokenNo = _passcodeService.GetCounter(period);
-            var nextTokenNo = (tokenNo + 1);
+            var nextTokenNo = tokenNo + 1;
 
             var passcode = _passcodeService.GeneratePasscode(seed, tokenNo);
             var nextPasscode = _passcodeService.GeneratePasscode(seed, nextTokenNo);
@@ -688,14 +688,12 @@ namespace ObriMex.Services
 
             for (int i = 0; i < seedLength; i++)
             {
-                int seedByte = seed[i];
-                seedForAccept[i] = (byte)seedByte;
+                seedForAccept[i] = seed[i];
             }
 
             for (int i = 0; i < challengeLength; i++)
             {
-                int challengeByte = challenge[i];
-                seedForAccept[seedLength + i] = (byte)challengeByte;
+                seedForAccept[seedLength + i] = challenge[i];
             }
 
             seed = seedForAccept;

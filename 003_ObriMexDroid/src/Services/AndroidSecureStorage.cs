@@ -34,9 +34,7 @@ namespace ObriMex.Droid.Services
             _keystore = KeyStore.GetInstance(KEYSTORE_NAME);
             _keystore.Load(null);
 
-            var basepath = FileSystem.AppDataDirectory;
-            var path = "secure";
-            _storePath = System.IO.Path.Combine(basepath, path);
+            _storePath = System.IO.Path.Combine(FileSystem.AppDataDirectory, "secure");
 
             // If the folder cannot be created, the failure is swallowed here. Set and Get then
             // fail and log on each call.

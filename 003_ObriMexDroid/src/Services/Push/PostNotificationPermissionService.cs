@@ -34,9 +34,8 @@ namespace ObriMex.Droid.Services.Push
                 }
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string unused = ex.Message;
                 return true;
             }
         }
@@ -58,9 +57,8 @@ namespace ObriMex.Droid.Services.Push
                     return PermissionStatus.Denied;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string unused = ex.Message;
                 return PermissionStatus.Denied;
             }
         }
@@ -81,9 +79,8 @@ namespace ObriMex.Droid.Services.Push
                     return PermissionStatus.Denied;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string unused = ex.Message;
                 return PermissionStatus.Denied;
             }
         }
@@ -98,9 +95,8 @@ namespace ObriMex.Droid.Services.Push
             {
                 iSDKVersion = (int)Build.VERSION.SdkInt;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string unused = ex.Message;
                 iSDKVersion = 32;
             }
 
