@@ -1,6 +1,5 @@
 using System;
 using Microsoft.AppCenter.Analytics;
-using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
 using ObriMex.Services;
@@ -45,11 +44,6 @@ namespace ObriMex.Core
                                 // A pair without a colon or a repeated key throws here, and the
                                 // catch below falls back to the raw tag string.
                                 trackEvents = tags.ToDictionary(p => p[0], p => p[1]);
-
-                                if (trackEvents.Any())
-                                {
-                                    var tagsPropJson = JsonConvert.SerializeObject(trackEvents);
-                                }
                             }
                             else
                             {
